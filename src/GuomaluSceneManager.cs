@@ -1,0 +1,164 @@
+using UnityEngine;
+
+/// <summary>
+/// 果瑪路游戏场景管理器
+/// 负责场景初始化和状态管理
+/// </summary>
+public class GuomaluSceneManager : MonoBehaviour
+{
+    private static GuomaluSceneManager instance;
+    public static GuomaluSceneManager Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                // Falls back to a scene search when accessed before Awake has run; stays null if
+                // no manager is in the scene.
+                instance = FindObjectOfType<GuomaluSceneManager>();
+            }
+            return instance;
+        }
+    }
+    
+    void Awake()
+    {
+        // 单例模式确保只有一个场景管理器
+        if (instance == null)
+        {
+            instance = this;
+        }
+        else if (instance != this)
+        {
+            // The duplicate is removed, but its OnDisable and OnDestroy still run CleanupScene,
+            // which finds and stops the shared audio, traffic light and countdowns.
+            Destroy(gameObject);
+        }
+    }
+    
+    void OnEnable()
+    {
+        // 场景激活时进行初始化
+        InitializeScene();
+    }
+    
+    void OnDisable()
+    {
+        // 场景禁用时进行清理
+        CleanupScene();
+    }
+    
+    /// <summary>
+    /// 初始化场景
+    /// </summary>
+    private void InitializeScene()
+    {
+        // 确保游戏管理器存在
+        if (GuomaluGameManager.Instance == null)
+        {
+        }
+    }
+    
+    /// <summary>
+    /// 清理场景
+    /// </summary>
+    private void CleanupScene()
+    {
+        // 停止所有协程
+        StopAllCoroutines();
+        
+        // 停止音效
+        GuomaluAudioManager audioManager = FindObjectOfType<GuomaluAudioManager>();
+        // Each lookup may return null when that component is absent from the scene, so that step
+        // is skipped.
+        if (audioManager != null)
+        {
+            audioManager.StopAllSounds();
+        }
+        
+        // 停止交通灯
+        GuomaluTrafficLight trafficLight = FindObjectOfType<GuomaluTrafficLight>();
+        if (trafficLight != null)
+        {
+            trafficLight.StopTrafficLightCycle();
+        }
+        
+        // 停止倒计时
+        GuomaluUIManager uiManager = FindObjectOfType<GuomaluUIManager>();
+        if (uiManager != null)
+        {
+            uiManager.StopAllCountdowns();
+        }
+    }
+    
+    /// <summary>
+    /// 重新开始游戏（恢复到初始状态）
+    /// </summary>
+    public void RestartGame()
+    {
+        // 清理当前场景
+        CleanupScene();
+        
+        // 重新初始化场景
+        InitializeScene();
+        
+    }
+    
+    /// <summary>
+    /// 退出到主菜单
+    /// </summary>
+    public void ExitToMainMenu()
+    {
+        // 清理当前场景
+        CleanupScene();
+    }
+    
+    void OnDestroy()
+    {
+        // 确保场景被销毁时清理资源
+        CleanupScene();
+        
+        // 清理静态引用
+        if (instance == this)
+        {
+            // Only the registered instance clears the static field, so destroying a duplicate
+            // leaves it intact.
+            instance = null;
+        }
+    }
+    
+    /// <summary>
+    /// 应用暂停状态变化处理
+    /// </summary>
+    void OnApplicationPause(bool pauseStatus)
+    {
+        // Resuming calls InitializeScene, which does not restart the traffic light cycle or
+        // countdowns stopped on pause.
+        if (pauseStatus)
+        {
+            // 应用暂停时清理场景
+            CleanupScene();
+        }
+        else
+        {
+            // 应用恢复时重新初始化
+            InitializeScene();
+        }
+    }
+    
+    /// <summary>
+    /// 应用焦点变化处理
+    /// </summary>
+    void OnApplicationFocus(bool hasFocus)
+    {
+        if (!hasFocus)
+        {
+            // 失去焦点时暂停游戏
+            if (GuomaluGameManager.Instance != null)
+            {
+                // Only the start flag is cleared; regaining focus does not set it back here.
+                GuomaluGameManager.Instance.isGameStarted = false;
+            }
+        }
+    }
+}
