@@ -40,7 +40,7 @@ public class velvavexVisionTest : MonoBehaviour
     private float testedVisionValue = 0.1f;
     private float testedEHeight = 29.0f;
 
-    public (float vision, float height) GetTestResult()
+    public (float visionValue, float eHeightMM) GetTestResult()
     {
         return (testedVisionValue, testedEHeight);
     }

@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine (UnityEngine.Events): events that call their listeners.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        protected List<Delegate> listeners = new List<Delegate>();
+        public void RemoveAllListeners() => listeners.Clear();
+        public int GetPersistentEventCount() => 0;
+        protected void Fire(params object[] args) { foreach (var l in listeners.ToArray()) l.DynamicInvoke(args); }
+        internal int ListenerCount => listeners.Count;
+    }
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => listeners.Add(call);
+        public void RemoveListener(UnityAction call) => listeners.Remove(call);
+        public void Invoke() { foreach (UnityAction l in listeners.ToArray()) l(); }
+    }
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
+        public void Invoke(T0 arg0) { foreach (UnityAction<T0> l in listeners.ToArray()) l(arg0); }
+    }
+}
