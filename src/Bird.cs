@@ -227,8 +227,8 @@ public class Bird : MonoBehaviour
     {
         if (GameControl.instance != null && GameControl.instance.highScoreText != null)
         {
-            // Reads the best score under the key "highScoreText".
-            GameControl.instance.highScoreText.text = "High Score: " + PlayerPrefs.GetInt("highScoreText", 0).ToString();
+            // Reads the best score under the key that GameControl.BirdDied writes.
+            GameControl.instance.highScoreText.text = "High Score: " + PlayerPrefs.GetInt("点击屏幕重新开始", 0).ToString();
         }
     }
     
@@ -254,11 +254,6 @@ public class Bird : MonoBehaviour
         if (point != null)
         {
             point.Play();
-        }
-        
-        if (GameControl.instance != null)
-        {
-            GameControl.instance.BirdScored();
         }
     }
     

@@ -61,7 +61,12 @@ namespace UnityEngine
         public static void PressMouse(int button, Vector2 position) { mousePosition = position; if (!mouseHeld[button]) { mouseHeld[button] = true; mouseDown[button] = true; } }
         public static void ReleaseMouse(int button, Vector2 position) { mousePosition = position; if (mouseHeld[button]) { mouseHeld[button] = false; mouseUp[button] = true; } }
         public static void SetTouches(IEnumerable<Touch> list) { touchList.Clear(); touchList.AddRange(list); }
-        internal static void EndFrame() { down.Clear(); up.Clear(); for (int i = 0; i < 3; i++) mouseDown[i] = mouseUp[i] = false; }
+        internal static void EndFrame()
+        {
+            down.Clear(); up.Clear(); for (int i = 0; i < 3; i++) mouseDown[i] = mouseUp[i] = false;
+            touchList.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
+            for (int i = 0; i < touchList.Count; i++) { var t = touchList[i]; t.phase = TouchPhase.Stationary; touchList[i] = t; }
+        }
         internal static void Reset() { held.Clear(); EndFrame(); touchList.Clear(); for (int i = 0; i < 3; i++) mouseHeld[i] = false; mousePosition = Vector3.zero; }
     }
 }

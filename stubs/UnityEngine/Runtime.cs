@@ -33,6 +33,8 @@ namespace UnityEngine
         static float fixedAccumulator;
 
         internal static void Register(GameObject go) => objects.Add(go);
+        /// <summary>Puts an object and its children out of the scene, as a prefab asset is: never woken, never found.</summary>
+        public static void MarkPrefab(GameObject go) { foreach (var t in SelfAndDescendants(go.transform)) t.gameObject.sceneHandle = PrefabScene; }
         public static IEnumerable<GameObject> AllObjects => objects.Where(g => !g.destroyed);
 
         public static void Reset()
@@ -48,7 +50,7 @@ namespace UnityEngine
         }
 
         // ---------- lookups ----------
-        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
+        public static IEnumerable<Object> FindObjects(Type type, bool includeInactive)
         {
             var live = objects.Where(g => !g.destroyed && g.sceneHandle != PrefabScene && (includeInactive || g.activeInHierarchy)).ToList();
             if (type == typeof(GameObject)) return live;
@@ -323,6 +325,14 @@ namespace UnityEngine
         /// <summary>Physics and tweens hook in here (Physics2D, DOTween).</summary>
         public static Action<float> PhysicsStep = Physics2D.Step;
         public static Action TweenStep;
+
+        /// <summary>The end of the run: OnApplicationQuit to every live script, Application.quitting, PlayerPrefs saved.</summary>
+        public static void ApplicationQuit()
+        {
+            foreach (var b in LiveBehaviours()) Call(b, "OnApplicationQuit");
+            Application.RaiseQuitting();
+            PlayerPrefs.Save();
+        }
 
         // ---------- scenes ----------
         public static event Action<string> SceneLoading;

@@ -1,0 +1,17 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class YuzhoudazhanTests
+{
+    [Fact]
+    public void TheShipScoresDiesAndKeepsItsBest()
+    {
+        var output = HostRun.Run("yuzhoudazhan", 40, "0.5 click leftEyeButton", "1 click startGameButton");
+        var score = int.Parse(Regex.Match(output, @"finalScoreText: 本次分数: (\d+)").Groups[1].Value);
+        Assert.True(score > 0);
+        Assert.Contains("highScoreText: 最高分数: " + score, output);
+        Assert.Contains("Canvas/gameOverPanel", output);
+        Assert.Equal(score, PlayerPrefs.GetInt("YZ_HighScore"));
+    }
+}
