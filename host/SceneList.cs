@@ -1,22 +1,22 @@
-// The host's scene list: the scenes of the build, in build order, each built in code by a file in Scenes/.
+// The host's scene list: every class in Host.Scenes with a Name and a static Build() is a scene of the build,
+// MainScene first, then by name. Each builds its scene in code; empty serialized fields are filled after it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace Host
 {
     public static class SceneList
     {
-        static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>
-        {
-            ["yuzhoudazhan"] = Scenes.Yuzhoudazhan.Build,
-            ["dormeto"] = Scenes.Dormeto.Build,
-        };
-        public static IEnumerable<string> Names => scenes.Keys;
+        static readonly Dictionary<string, MethodInfo> scenes = typeof(SceneList).Assembly.GetTypes()
+            .Where(t => t.Namespace == "Host.Scenes" && t.GetField("Name") != null && t.GetMethod("Build") != null)
+            .ToDictionary(t => (string)t.GetField("Name").GetValue(null), t => t.GetMethod("Build"));
+        public static IEnumerable<string> Names => scenes.Keys.OrderBy(n => n == "MainScene" ? "" : n, StringComparer.Ordinal);
         public static bool Build(string name)
         {
             if (!scenes.TryGetValue(name, out var build)) return false;
-            build();
+            build.Invoke(null, null);
             Kit.FillAll();
             return true;
         }

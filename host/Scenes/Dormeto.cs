@@ -6,6 +6,8 @@ namespace Host.Scenes
 {
     public static class Dormeto
     {
+        public const string Name = "dormeto";
+
         public static void Build()
         {
             Kit.MainCamera();

@@ -5,6 +5,8 @@ namespace Host.Scenes
 {
     public static class Yuzhoudazhan
     {
+        public const string Name = "yuzhoudazhan";
+
         public static void Build()
         {
             Kit.MainCamera();
