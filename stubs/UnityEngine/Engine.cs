@@ -89,6 +89,7 @@ namespace UnityEngine
         internal static void RaiseLog(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
         internal static void RaiseFocus(bool focus) => focusChanged?.Invoke(focus);
         internal static void RaiseQuitting() => quitting?.Invoke();
+        internal static void ResetEvents() { logMessageReceived = null; focusChanged = null; quitting = null; }
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isMobilePlatform => false;

@@ -37,15 +37,21 @@ namespace UnityEngine
         public static void MarkPrefab(GameObject go) { foreach (var t in SelfAndDescendants(go.transform)) t.gameObject.sceneHandle = PrefabScene; }
         public static IEnumerable<GameObject> AllObjects => objects.Where(g => !g.destroyed);
 
+        /// <summary>A fresh start, as a new launch of the app: every object is destroyed through its life cycle, the clock,
+        /// input, random numbers and the engine's events start over.</summary>
         public static void Reset()
         {
-            foreach (var g in objects.ToList()) g.destroyed = true;
+            foreach (var g in objects.Where(g => !g.destroyed && g.transform.parent == null).ToList()) DestroyNow(g);
+            foreach (var g in objects) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             objects.Clear(); coroutines.Clear(); scheduled.Clear(); toDestroy.Clear(); invokes.Clear();
             deferred = null; pendingScene = null; QuitRequested = false; fixedAccumulator = 0f;
             Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = Time.fixedTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
             ActiveSceneHandle = 0; LevelLoadTime = 0f;
             Input.Reset();
             Physics2D.Reset();
+            Random.InitState(12345);
+            SceneManagement.SceneManager.ResetEvents();
+            Application.ResetEvents();
             PlayerPrefs.Reload();
         }
 

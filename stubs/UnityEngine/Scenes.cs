@@ -33,6 +33,7 @@ namespace UnityEngine.SceneManagement
         public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
         internal static void RaiseLoaded(Scene s, LoadSceneMode m) => sceneLoaded?.Invoke(s, m);
         internal static void RaiseUnloaded(Scene s) => sceneUnloaded?.Invoke(s);
+        internal static void ResetEvents() { sceneLoaded = null; sceneUnloaded = null; }
         public static int sceneCount => 1;
         public static int sceneCountInBuildSettings => Runtime.SceneNames.Count;
         public static Scene GetActiveScene() => new Scene(Runtime.ActiveSceneHandle);
