@@ -14,7 +14,7 @@ namespace Host
         readonly TextWriter output;
         public Player(TextWriter output) { this.output = output; }
 
-        public bool Run(string scene, float seconds, List<Actions.Action> actions, string dataDir)
+        public bool Run(string scene, float seconds, List<Actions.Action> actions, string dataDir, Action setup = null)
         {
             Application.persistentDataPath = dataDir ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "games-data");
             Runtime.Reset();
@@ -25,6 +25,7 @@ namespace Host
             try
             {
                 if (!SceneList.Names.Contains(scene)) { output.WriteLine($"unknown scene '{scene}'; --list prints the scenes"); return false; }
+                setup?.Invoke();
                 Runtime.BuildScene(scene);
                 var pending = actions.OrderBy(a => a.At).ToList();
                 int frames = (int)Math.Round(seconds / FrameTime);

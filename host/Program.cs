@@ -29,11 +29,12 @@ namespace Host
             return Run(scene, seconds, lines, data, Console.Out) ? 0 : 1;
         }
 
-        /// <summary>Runs SCENE for the given seconds of game time with the input lines; prints to output. False for an unknown scene.</summary>
-        public static bool Run(string scene, float seconds, IEnumerable<string> inputLines, string dataDir, TextWriter output)
+        /// <summary>Runs SCENE for the given seconds of game time with the input lines; prints to output. False for an unknown scene.
+        /// A test's setup runs on the fresh engine before the scene is built.</summary>
+        public static bool Run(string scene, float seconds, IEnumerable<string> inputLines, string dataDir, TextWriter output, Action setup = null)
         {
             var player = new Player(output);
-            return player.Run(scene, seconds, Actions.Parse(inputLines), dataDir);
+            return player.Run(scene, seconds, Actions.Parse(inputLines), dataDir, setup);
         }
     }
 }

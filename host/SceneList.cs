@@ -17,6 +17,8 @@ namespace Host
         {
             if (!scenes.TryGetValue(name, out var build)) return false;
             build.Invoke(null, null);
+            // every game scene has its way back to MainScene, as the app's scenes do
+            if (name != "MainScene") Kit.Button("TrReturnButton", Kit.UiRoot(), "返回").gameObject.AddComponent<TrReturnButton>();
             Kit.FillAll();
             return true;
         }

@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
 using TrProject.Config;
+using TrProject.Data;
 
 /// <summary>
 /// 网络请求调试工具 - 专门用于调试登录接口超时问题

@@ -185,6 +185,34 @@ namespace UnityEngine
                 for (int x = 0; x < (int)source.width; x++)
                     SetPixel(destX + x, destY + y, src != null ? src.GetPixel((int)source.x + x, (int)source.y + y) : Color.black);
         }
+        public byte[] EncodeToPNG()
+        {
+            var raw = new System.IO.MemoryStream();
+            for (int y = height - 1; y >= 0; y--)
+            {
+                raw.WriteByte(0);
+                for (int x = 0; x < width; x++) { Color32 c = GetPixel(x, y); raw.Write(new[] { c.r, c.g, c.b, c.a }); }
+            }
+            var z = new System.IO.MemoryStream();
+            using (var zs = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Fastest, true)) raw.WriteTo(zs);
+            var png = new System.IO.MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            var head = new byte[13];
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(head, width);
+            System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(head.AsSpan(4), height);
+            head[8] = 8; head[9] = 6;
+            PngChunk(png, "IHDR", head); PngChunk(png, "IDAT", z.ToArray()); PngChunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+        static void PngChunk(System.IO.Stream s, string type, byte[] data)
+        {
+            var body = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+            var len = new byte[4]; System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(len, data.Length);
+            uint crc = 0xffffffff;
+            foreach (var b in body) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1; }
+            var tail = new byte[4]; System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(tail, ~crc);
+            s.Write(len); s.Write(body); s.Write(tail);
+        }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public bool Reinitialize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
