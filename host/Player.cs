@@ -12,6 +12,8 @@ namespace Host
     {
         public const float FrameTime = 1f / 60f;
         readonly TextWriter output;
+        /// <summary>Frames keep pace with the wall clock, for scripts that time themselves by DateTime (training sessions).</summary>
+        public bool RealTime;
         public Player(TextWriter output) { this.output = output; }
 
         public bool Run(string scene, float seconds, List<Actions.Action> actions, string dataDir, Action setup = null)
@@ -29,6 +31,7 @@ namespace Host
                 Runtime.BuildScene(scene);
                 var pending = actions.OrderBy(a => a.At).ToList();
                 int frames = (int)Math.Round(seconds / FrameTime);
+                var wall = System.Diagnostics.Stopwatch.StartNew();
                 for (int f = 0; f < frames && !Runtime.QuitRequested; f++)
                 {
                     foreach (var a in pending.Where(a => a.At <= Time.unscaledTime + 1e-4f).ToList())
@@ -37,6 +40,7 @@ namespace Host
                         Do(a, pending);
                     }
                     Runtime.Frame(FrameTime);
+                    if (RealTime && wall.Elapsed.TotalSeconds < Time.unscaledTime) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(Time.unscaledTime - wall.Elapsed.TotalSeconds));
                 }
                 Runtime.ApplicationQuit();
                 Screen(output);

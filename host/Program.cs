@@ -12,7 +12,7 @@ namespace Host
     {
         public static int Main(string[] args)
         {
-            string scene = null, input = null, data = null; float seconds = 10f;
+            string scene = null, input = null, data = null; float seconds = 10f; bool realTime = false;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -21,12 +21,13 @@ namespace Host
                     case "--seconds": seconds = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
                     case "--input": input = args[++i]; break;
                     case "--data": data = args[++i]; break;
+                    case "--realtime": realTime = true; break;
                     default: scene = args[i]; break;
                 }
             }
-            if (scene == null) { Console.Error.WriteLine("usage: host SCENE [--seconds N] [--input FILE|-] [--data DIR] | --list"); return 2; }
+            if (scene == null) { Console.Error.WriteLine("usage: host SCENE [--seconds N] [--input FILE|-] [--data DIR] [--realtime] | --list"); return 2; }
             var lines = input == null ? new string[0] : input == "-" ? Console.In.ReadToEnd().Split('\n') : File.ReadAllLines(input);
-            return Run(scene, seconds, lines, data, Console.Out) ? 0 : 1;
+            return new Player(Console.Out) { RealTime = realTime }.Run(scene, seconds, Actions.Parse(lines), data) ? 0 : 1;
         }
 
         /// <summary>Runs SCENE for the given seconds of game time with the input lines; prints to output. False for an unknown scene.

@@ -55,15 +55,11 @@ public class TrGameButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             return;
         }
         
-        // 记录点击时间
-        lastClickTime = Time.time;
-        
         // 触发按钮点击
         if (button != null && button.interactable)
         {
-            // This invokes onClick directly on pointer up. A normal Button click on the same press
-            // can run the listeners as well; the cooldown stamp set just before may block repeat
-            // uses only through IsClickAllowed, not Button's own click.
+            // This invokes onClick directly on pointer up. The Button's own click on the same press
+            // runs the listeners again; OnClick's cooldown stamp lets only the first one through.
             button.onClick.Invoke();
         }
     }
@@ -159,6 +155,13 @@ public class TrGameButton : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     /// </summary>
     public void OnClick()
     {
+        // 防误触：同一次点击只处理一次
+        if (!IsClickAllowed())
+        {
+            return;
+        }
+        lastClickTime = Time.time;
+
         // 重要：先记录当前面板名称，确保倒计时时能正确识别面板
         string currentPanelName = GetCurrentTrainingPanelName();
         // The panel name is saved before the time check. TrReturnButton later reads CurrentPanel,

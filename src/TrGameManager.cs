@@ -69,6 +69,11 @@ public class TrGameManager : MonoBehaviour
         if (TrUserManager.Instance.IsUserLoggedIn() && user.GetExpireTime() >= TrTimeUtil.GetBeijingTime())
         {
             ShowMain();
+            // 面板的每日时间以服务器为准
+            if (TrPanelTrainingManager.Instance != null)
+            {
+                TrPanelTrainingManager.Instance.RefreshPanelSettingsFromServer();
+            }
         }
         else
         {

@@ -29,8 +29,8 @@ public class TrPanelMaskController : MonoBehaviour
         "jingxiciji",   // 精细刺激
         "tuoyizhi",     // 脱抑制
         "tongshishi",   // 同时视
-        "rongheshi",    // 融合视
         "litishi",      // 立体视
+        "rongheshi",    // 融合视
         "tiaojie",      // 调节
         "naoshijue"     // 脑视觉
     };

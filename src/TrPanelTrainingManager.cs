@@ -34,6 +34,7 @@ public class TrPanelTrainingManager : MonoBehaviour
     // 当前正在训练的面板
     private string currentTrainingPanelKey = null;
     private DateTime currentTrainingStartTime;
+    private int currentTrainingStartRemaining;
 
     // 本地存储key
     private const string LAST_PANEL_RESET_DATE_KEY = "LastPanelResetDate";
@@ -277,6 +278,7 @@ public class TrPanelTrainingManager : MonoBehaviour
         // session is never deducted.
         currentTrainingPanelKey = panelKey;
         currentTrainingStartTime = TrTimeUtil.GetBeijingTime();
+        currentTrainingStartRemaining = GetRemainingSeconds(panelKey);
 
         Debug.Log($"[TrPanelTrainingManager] 开始面板训练: {panelKey}，剩余: {GetRemainingSeconds(panelKey)}秒");
     }
@@ -307,6 +309,12 @@ public class TrPanelTrainingManager : MonoBehaviour
         
         if (elapsedSeconds > 0)
         {
+            // The game scene's countdown may already have saved part of this session, so the
+            // session is taken off the remaining time it started from, once.
+            if (localRemainingSeconds.ContainsKey(currentTrainingPanelKey))
+            {
+                localRemainingSeconds[currentTrainingPanelKey] = currentTrainingStartRemaining;
+            }
             DeductTime(currentTrainingPanelKey, elapsedSeconds);
             
             // 同步到服务器

@@ -628,9 +628,10 @@ public class TrReturnButton : MonoBehaviour
             MonoBehaviour[] allScripts = FindObjectsByType<MonoBehaviour>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             foreach (var script in allScripts)
             {
-                // Skipping this script keeps its own coroutines running until PerformSmartCleanup
-                // stops them directly.
-                if (script != null && script != this) // 保留当前脚本
+                // Only this game scene's scripts are stopped: the platform's persistent managers keep
+                // their uploads and retries running. This script is skipped too, so its own
+                // coroutines run until PerformSmartCleanup stops them directly.
+                if (script != null && script != this && script.gameObject.scene == gameObject.scene) // 保留当前脚本与常驻管理器
                 {
                     script.CancelInvoke();
                     script.StopAllCoroutines();

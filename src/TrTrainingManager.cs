@@ -681,8 +681,9 @@ public class TrTrainingManager : MonoBehaviour
         var pendingSyncs = TrOfflineManager.Instance.GetPendingSyncs("training");
         foreach (var sync in pendingSyncs)
         {
-            // A queued record is restarted through the same retry routine, so if it fails again it
-            // is queued once more by SaveToPendingSync.
+            // A queued record leaves the queue and is restarted through the same retry routine, so
+            // if it fails again it is queued once more by SaveToPendingSync.
+            TrOfflineManager.Instance.RemovePendingSync(sync);
             TrainingRecord pendingRecord = JsonUtility.FromJson<TrainingRecord>(sync.Data as string);
             if (pendingRecord != null)
             {

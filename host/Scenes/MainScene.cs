@@ -55,14 +55,25 @@ namespace Host.Scenes
             Kit.Set(selector, "trainingButtons", panelKeys.Select(k => Kit.Button(k + "Button", selection.transform, PanelKeyMapping.GetTrainingType(k))).ToArray());
             Kit.Set(mainUi, "trainingPanels", panels);
             Kit.Set(mainUi, "trainingSelectionPanel", selection);
-            var games = SceneList.Names.Where(n => n != Name).ToList();
-            for (int i = 0; i < games.Count; i++)
+            // each game scene's icon on a panel: a container holding its TrGameButton (the panel follows from the scene name)
+            foreach (var game in SceneList.Names.Where(n => n != Name))
             {
-                var button = Kit.Button(games[i] + "Button", panels[i % panels.Length].transform, games[i]).gameObject.AddComponent<TrGameButton>();
-                Kit.Set(button, "sceneName", games[i]);
-                Kit.Set(button, "trainingType", PanelKeyMapping.GetTrainingType(panelKeys[i % panels.Length]));
-                Kit.Set(button, "projectName", games[i]);
+                int p = game.Sum(ch => ch) % panels.Length;
+                var icon = Kit.Go(game + "Icon", panels[p].transform);
+                var button = Kit.Button(game + "Button", icon.transform, game).gameObject.AddComponent<TrGameButton>();
+                Kit.Set(button, "sceneName", game);
+                Kit.Set(button, "trainingType", PanelKeyMapping.GetTrainingType(panelKeys[p]));
+                Kit.Set(button, "projectName", game);
             }
+            for (int i = 0; i < panels.Length; i++)
+            {
+                var scenes = panels[i].AddComponent<TrPanelSceneController>();
+                Kit.Set(scenes, "panelKey", panelKeys[i]);
+                Kit.Set(scenes, "gameButtonsContainer", panels[i].transform);
+            }
+            var masks = main.gameObject.AddComponent<TrPanelMaskController>();
+            Kit.Set(masks, "trainingPanels", panels);
+            Kit.LeaveEmpty(masks, "timeExhaustedPrefab", "panelDisabledPrefab");
 
             var manager = Kit.Add<TrGameManager>("TrGameManager");
             Kit.Set(manager, "loginPanel", login.gameObject);

@@ -65,6 +65,13 @@ namespace TrServer
         /// <summary>Adds an account (a test's own call: the only way a paid-up account comes to exist).</summary>
         public void AddAccount(Account account) { lock (gate) accounts.Add(account); }
 
+        /// <summary>Sets a user's daily minutes and scene mode for one panel (as the server's admin does).</summary>
+        public void SetPanel(int user, string panelKey, int dailyMinutes, string sceneMode = "all", int sceneCount = 0)
+        {
+            lock (gate) panelOverrides[(user, panelKey)] = new JsonObject { ["PanelKey"] = panelKey, ["DailyMinutes"] = dailyMinutes, ["SceneMode"] = sceneMode, ["SceneCount"] = sceneCount };
+        }
+        readonly Dictionary<(int user, string key), JsonObject> panelOverrides = new Dictionary<(int, string), JsonObject>();
+
         /// <summary>Training minutes held for a user, project and day.</summary>
         public int TrainingMinutes(int user, string project, string date) { lock (gate) return training.TryGetValue((user, project, date), out var t) ? t.minutes : 0; }
 
@@ -73,6 +80,8 @@ namespace TrServer
             listener.Start();
             new Thread(Loop) { IsBackground = true }.Start();
         }
+        /// <summary>Stops answering (as a server that is down) and keeps what it holds; Start answers again.</summary>
+        public void Stop() => listener.Stop();
         public void Dispose() { try { listener.Stop(); listener.Close(); } catch (ObjectDisposedException) { } }
 
         void Loop()
@@ -173,7 +182,7 @@ namespace TrServer
             var panels = new JsonArray();
             foreach (var p in panelDefaults)
             {
-                var o = p.DeepClone().AsObject();
+                var o = (panelOverrides.GetValueOrDefault((user, (string)p["PanelKey"])) ?? p).DeepClone().AsObject();
                 int daily = (int)o["DailyMinutes"], used = panelUsage.GetValueOrDefault((user, (string)o["PanelKey"], Today));
                 o["UsedMinutes"] = used; o["RemainingMinutes"] = Math.Max(0, daily - used);
                 panels.Add(o);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using TrProject.Config;
 using TrProject.Data;
@@ -43,5 +44,22 @@ public sealed class TrServerRun : IDisposable
         http.Send(req).EnsureSuccessStatusCode();
     }
 
+    public void PostPanelUsage(UserData user, string panelKey, int minutes) =>
+        http.PostAsync(Server.BaseUrl + "api/update_panel_usage.php", new FormUrlEncodedContent(new Dictionary<string, string>
+        { ["user_id"] = user.id.ToString(), ["panel_key"] = panelKey, ["add_minutes"] = minutes.ToString() })).Result.EnsureSuccessStatusCode();
+
+    public PanelSetting PanelSetting(int user, string panelKey) =>
+        JsonUtility.FromJson<PanelSettingsResponse>(http.GetStringAsync(Server.BaseUrl + "api/get_panel_settings.php?user_id=" + user).Result).data.panels.Single(p => p.PanelKey == panelKey);
+
     public void Dispose() { Server.Dispose(); TrAPIConfig.BaseUrl = null; }
+}
+
+public static class TrServerRunExtensions
+{
+    /// <summary>Signs the paid-up test user in: the user set in code behind the login, as the platform's own tests do.</summary>
+    public static (UserData user, string cookie) SignedIn(this TrServerRun server)
+    {
+        server.AddPaidAccount(7, "13911112222", "pw7");
+        return server.Login("13911112222", "pw7");
+    }
 }

@@ -62,11 +62,26 @@ namespace TrProject.Config
         }
 
         /// <summary>
-        /// 检查网络是否可用
+        /// 检查网络是否可用：设备联网且服务器端口可以连通（最多等待 2 秒）
         /// </summary>
         public static bool CheckConnection()
         {
-            return Application.internetReachability != NetworkReachability.NotReachable && isConnected;
+            if (Application.internetReachability == NetworkReachability.NotReachable)
+            {
+                return false;
+            }
+            try
+            {
+                Uri server = new Uri(BaseUrl);
+                using (var client = new System.Net.Sockets.TcpClient())
+                {
+                    return client.ConnectAsync(server.Host, server.Port).Wait(2000) && client.Connected;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         /// <summary>
