@@ -18,8 +18,7 @@ namespace Host
 
         public bool Run(string scene, float seconds, List<Actions.Action> actions, string dataDir, Action setup = null)
         {
-            Application.persistentDataPath = dataDir ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "games-data");
-            Runtime.Reset();
+            Runtime.Reset(dataDir ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "games-data"));
             Runtime.Output = output.WriteLine;
             Runtime.SceneNames = SceneList.Names.ToList();
             Runtime.SceneBuilder = SceneList.Build;

@@ -18,7 +18,12 @@ namespace Host
             if (!scenes.TryGetValue(name, out var build)) return false;
             build.Invoke(null, null);
             // every game scene has its way back to MainScene, as the app's scenes do
-            if (name != "MainScene") Kit.Button("TrReturnButton", Kit.UiRoot(), "返回").gameObject.AddComponent<TrReturnButton>();
+            if (name != "MainScene")
+            {
+                var back = Kit.Button("TrReturnButton", Kit.UiRoot(), "返回");
+                back.gameObject.AddComponent<TrReturnButton>();
+                ((UnityEngine.RectTransform)back.transform).anchoredPosition = new UnityEngine.Vector2(-860, 490);
+            }
             Kit.FillAll();
             return true;
         }

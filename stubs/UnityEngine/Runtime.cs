@@ -39,9 +39,10 @@ namespace UnityEngine
 
         /// <summary>A fresh start, as a new launch of the app: every object is destroyed through its life cycle, the clock,
         /// input, random numbers and the engine's events start over.</summary>
-        public static void Reset()
+        public static void Reset(string persistentDataPath = null)
         {
             foreach (var g in objects.Where(g => !g.destroyed && g.transform.parent == null).ToList()) DestroyNow(g);
+            if (persistentDataPath != null) Application.persistentDataPath = persistentDataPath;
             foreach (var g in objects) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
             objects.Clear(); coroutines.Clear(); scheduled.Clear(); toDestroy.Clear(); invokes.Clear();
             deferred = null; pendingScene = null; QuitRequested = false; fixedAccumulator = 0f;
