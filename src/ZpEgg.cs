@@ -136,13 +136,13 @@ public class ZpEgg : MonoBehaviour
         // 方法3: 简单的距离检测作为最后备选
         if (!isHit)
         {
-            // This final check accepts any tap within 1.5 world units of the egg centre, even
-            // outside the collider, so eggs closer than 3 units apart can both register one tap.
+            // This final check accepts a tap within 1.5 world units of the egg centre, even
+            // outside the collider, when no other egg is nearer, so one tap registers on one egg.
             float distance = Vector2.Distance(new Vector2(worldPosition.x, worldPosition.y), 
                                             new Vector2(transform.position.x, transform.position.y));
             float hitRadius = 1.5f; // 进一步增大检测半径
             
-            if (distance <= hitRadius)
+            if (distance <= hitRadius && System.Array.TrueForAll(FindObjectsOfType<ZpEgg>(), e => Vector2.Distance(worldPosition, e.transform.position) >= distance))
             {
                 isHit = true;
                 Debug.Log($"[ZpEgg] 距离检测命中蛋！距离: {distance}, 半径: {hitRadius}");

@@ -68,8 +68,8 @@ public class ZpSceneCleanup : MonoBehaviour
         // 清理材质和纹理缓存（移动端优化）
         if (aggressiveCleanup)
         {
-            // Clears sprite and material on every SpriteRenderer in the scene, not only this
-            // game's, and then unloads assets nothing references any more.
+            // Clears sprite and material on every SpriteRenderer of this game's scene, and then
+            // unloads assets nothing references any more.
             CleanupTexturesAndMaterials();
         }
 
@@ -218,7 +218,7 @@ public class ZpSceneCleanup : MonoBehaviour
         SpriteRenderer[] spriteRenderers = FindObjectsOfType<SpriteRenderer>();
         foreach (SpriteRenderer renderer in spriteRenderers)
         {
-            if (renderer != null)
+            if (renderer != null && renderer.gameObject.scene == gameObject.scene)
             {
                 // 清理材质引用
                 renderer.sprite = null;
