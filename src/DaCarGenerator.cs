@@ -204,8 +204,9 @@ public class DaCarGenerator : MonoBehaviour
     /// </summary>
     Vector2Int WorldToGridPosition(Vector2 worldPosition)
     {
-        int gridX = Mathf.FloorToInt((worldPosition.x - gridStartPosition.x) / gridCellSize);
-        int gridY = Mathf.FloorToInt((worldPosition.y - gridStartPosition.y) / gridCellSize);
+        // The position is the centre of a two-cell footprint; half a cell back lands in its anchor cell.
+        int gridX = Mathf.FloorToInt((worldPosition.x - gridStartPosition.x) / gridCellSize - 0.5f);
+        int gridY = Mathf.FloorToInt((worldPosition.y - gridStartPosition.y) / gridCellSize - 0.5f);
         return new Vector2Int(gridX, gridY);
     }
 
