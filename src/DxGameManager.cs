@@ -10,6 +10,8 @@ public class DxGameManager : MonoBehaviour
 
     public float animalSize = 140f;
 
+    private float baseAnimalSize; // animalSize as set: each level scales from it, not from the last level's size
+
     public float paddingX = 30f;
 
     public float paddingY = 30f;
@@ -77,6 +79,7 @@ public class DxGameManager : MonoBehaviour
 
         // 移动端优化：设置目标帧率
         OptimizeForMobile();
+        baseAnimalSize = animalSize;
     }
 
     private void Start()
@@ -273,7 +276,7 @@ public class DxGameManager : MonoBehaviour
         float scaleFactor = Mathf.Min(widthScale, heightScale);
 
         // 重新计算动物大小和间距
-        adjustedAnimalSize = animalSize * scaleFactor;
+        adjustedAnimalSize = baseAnimalSize * scaleFactor;
         adjustedPaddingX = paddingX * scaleFactor;
         adjustedPaddingY = paddingY * scaleFactor;
 
