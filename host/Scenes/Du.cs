@@ -35,11 +35,8 @@ namespace Host.Scenes
                 b.onClick.AddListener(() => area.SetFruit(fruit));
             }
 
-            // the spawner at the top; its fields are set before it wakes, as a loaded scene's are
-            var spawnerGo = Kit.Go("FruitSpawner", gm.gamePanel.transform);
-            ((RectTransform)spawnerGo.transform).anchoredPosition = new Vector2(0, 450);
-            spawnerGo.SetActive(false);
-            var spawner = spawnerGo.AddComponent<DuFruitSpawner>();
+            var spawner = Kit.Add<DuFruitSpawner>("FruitSpawner", gm.gamePanel.transform);
+            ((RectTransform)spawner.transform).anchoredPosition = new Vector2(0, 450);
             spawner.gameCanvas = canvas.GetComponent<Canvas>();
             spawner.comboText = Kit.Add<Text>("comboText", gm.gamePanel.transform);
             ((RectTransform)spawner.comboText.transform).anchoredPosition = new Vector2(300, 0);
@@ -50,7 +47,6 @@ namespace Host.Scenes
             spawner.fruitPrefab = fruitPrefab;
             spawner.correctEffectPrefab = Kit.Prefab("CorrectEffect", typeof(RectTransform), typeof(Image));
             spawner.wrongEffectPrefab = Kit.Prefab("WrongEffect", typeof(RectTransform), typeof(Image));
-            spawnerGo.SetActive(true);
             gm.redFruits = Fruits("red");
             gm.blueFruits = Fruits("blue");
         }

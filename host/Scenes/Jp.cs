@@ -15,10 +15,7 @@ namespace Host.Scenes
             var canvas = Kit.Canvas().transform;
             var gm = Kit.Add<JpGameManager>("GameManager");
 
-            // the UI manager's fields are set before it wakes, as a loaded scene's are
-            var uiGo = Kit.Go("UIManager", canvas);
-            uiGo.SetActive(false);
-            var ui = uiGo.AddComponent<JpUIManager>();
+            var ui = Kit.Add<JpUIManager>("UIManager", canvas);
             var startPanel = Kit.Panel("StartPanel", canvas);
             Kit.Set(ui, "startPanel", startPanel);
             Kit.Set(ui, "titleText", Kit.Add<Text>("titleText", startPanel.transform));
@@ -26,7 +23,6 @@ namespace Host.Scenes
             var gamePanel = Kit.Panel("GamePanel", canvas);
             Kit.Set(ui, "gamePanel", gamePanel);
             Kit.Set(ui, "scoreText", Kit.Add<Text>("scoreText", gamePanel.transform));
-            uiGo.SetActive(true);
             Kit.Set(gm, "uiManager", ui);
 
             foreach (var (name, x) in new[] { ("LeftButton", -800f), ("RightButton", -500f), ("CatchButton", 700f) })
@@ -42,11 +38,8 @@ namespace Host.Scenes
 
             var apple = Kit.Prefab("Apple", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D), typeof(JpAppleController));
             apple.GetComponent<CircleCollider2D>().radius = 0.4f;
-            var spawnerGo = Kit.Go("AppleSpawner");
-            spawnerGo.SetActive(false);
-            var spawner = spawnerGo.AddComponent<JpAppleSpawner>();
+            var spawner = Kit.Add<JpAppleSpawner>("AppleSpawner");
             Kit.Set(spawner, "applePrefab", apple);
-            spawnerGo.SetActive(true);
             Kit.Set(gm, "appleSpawner", spawner);
             Kit.Set(gm, "audioManager", Kit.Add<JpAudioManager>("AudioManager"));
         }
