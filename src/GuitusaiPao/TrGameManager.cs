@@ -347,9 +347,13 @@ namespace GuitusaiPao
             ReturnPopupToPool(popup);
         }
 
+        /// <summary>
+        /// Only a showing popup goes back, so the popup's own return and this coroutine's return
+        /// enqueue it once.
+        /// </summary>
         public void ReturnPopupToPool(GameObject popup)
         {
-            if (popup != null)
+            if (popup != null && popup.activeSelf)
             {
                 popup.SetActive(false);
                 scorePopupPool.Enqueue(popup);

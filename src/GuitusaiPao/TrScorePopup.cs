@@ -83,7 +83,7 @@ namespace GuitusaiPao
             scoreText.color = new Color(1, 1, 0, alpha);
 
             // The manager also returns the same popup after 1 second. Whichever runs second
-            // enqueues it again.
+            // finds it inactive and leaves it.
             if (timer >= lifeTime)
             {
                 ReturnToPool();
