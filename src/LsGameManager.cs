@@ -255,9 +255,13 @@ public class LsGameManager : MonoBehaviour
         if (LsUIManager.Instance != null)
         {
             LsUIManager.Instance.UpdateLivesDisplay(playerLives);
-            // The 5 here matches LsPlayer.maxBombs's default; the player's own bomb count is not
-            // reset by this call.
-            LsUIManager.Instance.UpdateBombDisplay(5); // 初始炸弹数量
+        }
+        
+        // 重置玩家：炸弹回满，并由它更新炸弹显示
+        LsPlayer player = FindObjectOfType<LsPlayer>();
+        if (player != null)
+        {
+            player.ResetPlayer();
         }
         
         // 使用协程确保潜艇生成器正确初始化
