@@ -155,8 +155,8 @@ public class BlBullet : MonoBehaviour
 
     private void OnTriggerEnter2D(Collider2D other)
     {
-        // hasCollided ensures one bullet damages at most one block even if several triggers fire
-        // in the same step.
+        // hasCollided ensures one bullet is pooled once even if several triggers fire in the same
+        // step; the block takes the damage in its own trigger, so the bullet does not apply it.
         if (hasCollided) return;
         if (other.gameObject == gameObject || 
             other.CompareTag("Player") || 
@@ -168,8 +168,6 @@ public class BlBullet : MonoBehaviour
             // Objects tagged as blocks without a BlBlock component are passed through.
             if (Block != null)
             {
-                Block.TakeDamage(damage);
-
                 if (BlAudioManager.Instance != null)
                 {
                     BlAudioManager.Instance.PlayHitBlockSound();
