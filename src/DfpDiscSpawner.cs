@@ -147,6 +147,8 @@ public class DfpDiscSpawner : MonoBehaviour
             // Any spawn at x = 0 or to the right of it moves left.
             Vector2 moveDirection = spawnPos.x < 0 ? Vector2.right : Vector2.left;
             discController.SetMoveDirection(moveDirection);
+            // 难度越高飞得越快（倍数由游戏管理器按难度写入）
+            discController.SetMoveSpeed(discController.moveSpeed * PlayerPrefs.GetFloat("DiscSpeedMultiplier", 1f));
 
             // 根据难度设置轨迹
             SetDiscTrajectory(discController);

@@ -199,6 +199,7 @@ public class DfpGameManager : MonoBehaviour
         isGamePlaying = true;
         // The difficulty clock starts here; the level is measured from this Time.time value.
         gameStartTime = Time.time;
+        SetGlobalDiscSpeedMultiplier(1f);
     }
     
     /// <summary>
@@ -366,8 +367,8 @@ public class DfpGameManager : MonoBehaviour
     }
     
     /// <summary>
-    /// The multiplier is passed through PlayerPrefs and written every frame while the level is
-    /// above zero.
+    /// The multiplier is passed through PlayerPrefs, written every frame while the level is above
+    /// zero and reset to 1 by StartGame; the spawner applies it to each new disc's speed.
     /// </summary>
     private void SetGlobalDiscSpeedMultiplier(float multiplier)
     {

@@ -263,23 +263,6 @@ namespace UnityEngine
     // ---------- particles ----------
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public struct MinMaxCurve
-    {
-        public float constant, constantMin, constantMax;
-        public MinMaxCurve(float constant) { this.constant = constantMin = constantMax = constant; }
-        public MinMaxCurve(float min, float max) { constant = max; constantMin = min; constantMax = max; }
-        public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
-    }
-    public struct MinMaxGradient
-    {
-        public Color color, colorMin, colorMax;
-        public Gradient gradient;
-        public MinMaxGradient(Color color) { this.color = colorMin = colorMax = color; gradient = null; }
-        public MinMaxGradient(Color min, Color max) { color = max; colorMin = min; colorMax = max; gradient = null; }
-        public MinMaxGradient(Gradient gradient) { color = colorMin = colorMax = Color.white; this.gradient = gradient; }
-        public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-        public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
-    }
     public struct GradientColorKey { public Color color; public float time; public GradientColorKey(Color col, float time) { color = col; this.time = time; } }
     public struct GradientAlphaKey { public float alpha, time; public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; } }
     [Serializable]
@@ -292,6 +275,25 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
+        public struct MinMaxCurve
+        {
+            public float constant, constantMin, constantMax, curveMultiplier;
+            public AnimationCurve curve;
+            public MinMaxCurve(float constant) { this.constant = constantMin = constantMax = constant; }
+            public MinMaxCurve(float min, float max) { constant = max; constantMin = min; constantMax = max; }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) { curveMultiplier = multiplier; this.curve = curve; }
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+        public struct MinMaxGradient
+        {
+            public Color color, colorMin, colorMax;
+            public Gradient gradient;
+            public MinMaxGradient(Color color) { this.color = colorMin = colorMax = color; gradient = null; }
+            public MinMaxGradient(Color min, Color max) { color = max; colorMin = min; colorMax = max; gradient = null; }
+            public MinMaxGradient(Gradient gradient) { color = colorMin = colorMax = Color.white; this.gradient = gradient; }
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
+            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
+        }
         bool playing;
         int count;
         public bool isPlaying => playing;
@@ -350,7 +352,7 @@ namespace UnityEngine
         }
         public class ColorOverLifetimeModule { public bool enabled { get; set; } public MinMaxGradient color { get; set; } }
         public class SizeOverLifetimeModule { public bool enabled { get; set; } public MinMaxCurve size { get; set; } }
-        public class VelocityOverLifetimeModule { public bool enabled { get; set; } public MinMaxCurve x { get; set; } public MinMaxCurve y { get; set; } public MinMaxCurve z { get; set; } }
+        public class VelocityOverLifetimeModule { public bool enabled { get; set; } public ParticleSystemSimulationSpace space { get; set; } public MinMaxCurve x { get; set; } public MinMaxCurve y { get; set; } public MinMaxCurve z { get; set; } public MinMaxCurve radial { get; set; } }
         public class ForceOverLifetimeModule { public bool enabled { get; set; } public MinMaxCurve x { get; set; } public MinMaxCurve y { get; set; } public MinMaxCurve z { get; set; } }
     }
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Circle = 10, Edge = 12 }
