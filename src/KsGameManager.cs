@@ -125,8 +125,8 @@ public class KsGameManager : MonoBehaviour
         // 取消之前可能的StartNewRound调用
         CancelInvoke("StartNewRound");
         
-        // 重置状态
-        isGameActive = true;
+        // 重置状态：新一轮的动物和图标就位前不接受选择
+        isGameActive = false;
         
         // 清除之前的动物
         ClearAnimals();
@@ -169,6 +169,8 @@ public class KsGameManager : MonoBehaviour
         // Tilt comes after spawning because the see-saw caches platform children on its first tilt
         // after a reset. Animals added later would not be in that cache.
         SetSeeSawTilt();
+        // The icons have switched by now, so a choice is judged against this round.
+        isGameActive = true;
     }
 
     // 生成随机动物类型
@@ -402,8 +404,8 @@ public class KsGameManager : MonoBehaviour
     // 玩家做出选择
     public void CheckPlayerChoice(int chosenAnimalIndex)
     {
-        // This is cleared once a choice is judged, so taps during the 2 s feedback are ignored
-        // until StartNewRound sets it again.
+        // This is cleared once a choice is judged, so taps during the 2 s feedback and the next
+        // round's set-up are ignored until its animals and icons are in place.
         if (!isGameActive) return;
 
         // 判断哪边动物更多
