@@ -113,10 +113,10 @@ public class qpdIconSpawner : MonoBehaviour
             if (isSpawning && !qpdGameManager.Instance.isGameOver)
             {
                 // Existing rows are shifted up before the new row is placed, so the new row takes
-                // the spawn point's Y without overlapping. The top limit is checked last.
+                // the spawn point's Y without overlapping. The top limit is checked once the move has ended.
                 MoveAllRowsUp();
                 SpawnRow();
-                CheckGameOver();
+                Invoke(nameof(CheckGameOver), moveDuration);
             }
         }
     }
