@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 /// <summary>
 /// 青蛙控制器 - 负责青蛙的旋转和舌头发射
@@ -27,8 +28,8 @@ public class renririxFrog : MonoBehaviour
     {
         RotateFrog();
         
-        // 检测鼠标左键点击
-        if (Input.GetMouseButtonDown(0) && canShoot)
+        // 检测鼠标左键点击(点在UI上的不算)
+        if (Input.GetMouseButtonDown(0) && canShoot && !EventSystem.current.IsPointerOverGameObject())
         {
             ShootTongue();
         }

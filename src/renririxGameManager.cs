@@ -150,7 +150,7 @@ public class renririxGameManager : MonoBehaviour
             insect.Initialize(isBomb);
         }
         
-        // The bomb is listed too, so the last wave only ends once it has been caught as well.
+        // The bomb is listed too, so the next wave clears it away with the rest.
         currentInsects.Add(obj);
     }
     
@@ -215,8 +215,8 @@ public class renririxGameManager : MonoBehaviour
         // 销毁物体
         Destroy(insectObj);
         
-        // 检查是否所有害虫都抓完了
-        if (currentInsects.Count == 0)
+        // 检查是否所有害虫都抓完了(炸弹不算)
+        if (!currentInsects.Exists(o => o != null && !o.GetComponent<renririxInsect>().IsBomb))
         {
             NextDifficulty();
         }
