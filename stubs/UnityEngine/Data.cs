@@ -93,7 +93,7 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return null;
             object obj = typeof(Object).IsAssignableFrom(type) ? throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'")
-                : Activator.CreateInstance(type, true);
+                : New(type);
             FromJsonOverwrite(json, obj);
             return obj;
         }
@@ -119,6 +119,9 @@ namespace UnityEngine
                 || !t.IsGenericType && !typeof(Delegate).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract;
         }
 
+        /// <summary>A new object as Unity's serializer makes it: through the parameterless constructor, else without one.</summary>
+        static object New(Type t) => t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+            ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
         static void Fill(JsonElement e, object obj)
         {
             foreach (var f in Fields(obj.GetType()))
@@ -151,8 +154,8 @@ namespace UnityEngine
                 if (v.ValueKind == JsonValueKind.Array) foreach (var x in v.EnumerateArray()) list.Add(Read(x, et, null));
                 return list;
             }
-            if (v.ValueKind != JsonValueKind.Object) return existing ?? (t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, true));
-            var obj = existing ?? Activator.CreateInstance(t, true);
+            if (v.ValueKind != JsonValueKind.Object) return existing ?? (t.IsValueType ? Activator.CreateInstance(t) : New(t));
+            var obj = existing ?? New(t);
             Fill(v, obj);
             return obj;
         }
@@ -169,7 +172,7 @@ namespace UnityEngine
             {
                 case null when t == typeof(string): w.WriteStringValue(""); return;
                 case null when t.IsArray || t.IsGenericType: w.WriteStartArray(); w.WriteEndArray(); return;
-                case null: WriteObject(w, Activator.CreateInstance(t, true)); return;
+                case null: WriteObject(w, New(t)); return;
                 case string s: w.WriteStringValue(s); return;
                 case bool b: w.WriteBooleanValue(b); return;
                 case Enum en: w.WriteNumberValue(Convert.ToInt64(en)); return;

@@ -189,6 +189,7 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, object> store;
+        static string storeFile; // the file the values came from: a save goes back there, even after persistentDataPath changed
         static string FilePath => Path.Combine(Application.persistentDataPath, "playerprefs.json");
         static Dictionary<string, object> Store
         {
@@ -196,8 +197,9 @@ namespace UnityEngine
             {
                 if (store != null) return store;
                 store = new Dictionary<string, object>();
-                if (File.Exists(FilePath))
-                    foreach (var line in File.ReadAllLines(FilePath))
+                storeFile = FilePath;
+                if (File.Exists(storeFile))
+                    foreach (var line in File.ReadAllLines(storeFile))
                     {
                         var parts = line.Split('\t');
                         if (parts.Length != 3) continue;
@@ -213,7 +215,7 @@ namespace UnityEngine
         {
             var lines = Store.Select(kv => (kv.Value is int ? "i" : kv.Value is float ? "f" : "s") + "\t" + Uri.EscapeDataString(kv.Key) + "\t"
                 + Uri.EscapeDataString(Convert.ToString(kv.Value, System.Globalization.CultureInfo.InvariantCulture)));
-            File.WriteAllLines(FilePath, lines);
+            File.WriteAllLines(storeFile, lines);
         }
         public static void SetInt(string key, int value) => Store[key] = value;
         public static void SetFloat(string key, float value) => Store[key] = value;

@@ -214,10 +214,11 @@ namespace UnityEngine.Video
         public double length { get; set; } = 60.0;
         public uint width { get; set; } = 1280;
         public uint height { get; set; } = 720;
-        public double time { get => playing ? Time.time - startedAt : 0.0; set => startedAt = Time.time - (float)value; }
+        double at; // the position while not playing
+        public double time { get => playing ? Time.time - startedAt : at; set { at = value; startedAt = Time.time - (float)value; if (playing) ScheduleEnd(); } }
         public void Prepare()
         {
-            Runtime.Schedule(Time.time, () =>
+            Runtime.Schedule(Time.time + 0.1f, () => // opening the file takes a moment: never within the frame that asked
             {
                 bool ok = source == VideoSource.VideoClip ? clip != null
                     : !string.IsNullOrEmpty(url) && (url.StartsWith("http://") || url.StartsWith("https://") || System.IO.File.Exists(url.Replace("file://", "")));
@@ -229,13 +230,15 @@ namespace UnityEngine.Video
         public void Play()
         {
             if (!prepared) { Prepare(); prepareCompleted += StartWhenPrepared; return; }
-            playing = true; startedAt = Time.time;
+            if (playing) return;
+            playing = true; startedAt = Time.time - (float)at;
             started?.Invoke(this);
-            Runtime.Schedule(Time.time + (float)length, () => { if (playing && Time.time - startedAt >= length - 0.01) { loopPointReached?.Invoke(this); if (isLooping) startedAt = Time.time; else playing = false; } });
+            ScheduleEnd();
         }
+        void ScheduleEnd() => Runtime.Schedule(Time.time + (float)(length - time), () => { if (playing && time >= length - 0.01) { loopPointReached?.Invoke(this); if (isLooping) { startedAt = Time.time; ScheduleEnd(); } else { playing = false; at = 0; } } });
         void StartWhenPrepared(VideoPlayer p) { prepareCompleted -= StartWhenPrepared; Play(); }
-        public void Pause() => playing = false;
-        public void Stop() { playing = false; prepared = false; }
+        public void Pause() { at = time; playing = false; }
+        public void Stop() { playing = false; prepared = false; at = 0; }
     }
 }
 

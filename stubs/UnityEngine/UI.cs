@@ -198,7 +198,7 @@ namespace UnityEngine.UI
         public RectTransform fillRect { get; set; }
         public RectTransform handleRect { get; set; }
         public float value { get => v; set => Set(value, true); }
-        public float normalizedValue { get => maxValue != minValue ? (v - minValue) / (maxValue - minValue) : 0f; set => value = Mathf.Lerp(minValue, maxValue, value); }
+        public float normalizedValue { get => maxValue != minValue ? (v - minValue) / (maxValue - minValue) : 0f; set => this.value = Mathf.Lerp(minValue, maxValue, value); }
         public void SetValueWithoutNotify(float input) => Set(input, false);
         void Set(float input, bool notify)
         {
