@@ -62,6 +62,7 @@ namespace Host.Scenes
                 Kit.Set(button, "sceneName", games[i]);
                 Kit.Set(button, "trainingType", PanelKeyMapping.GetTrainingType(panelKeys[i % panels.Length]));
                 Kit.Set(button, "projectName", games[i]);
+                if (games[i] == Bf.Name) Kit.Set(button, "skipPanelTimeCheck", true);
             }
 
             var manager = Kit.Add<TrGameManager>("TrGameManager");
