@@ -209,9 +209,11 @@ public class BfHistoryManager : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        // Also runs for duplicates destroyed in Awake; those hold an empty list and save it under
-        // the same key.
-        SaveHistoryToPlayerPrefs();
+        // Only the kept instance saves: a duplicate destroyed in Awake holds an empty list.
+        if (Instance == this)
+        {
+            SaveHistoryToPlayerPrefs();
+        }
     }
 
     /// <summary>
