@@ -64,6 +64,7 @@ namespace Host.Scenes
                 Kit.Set(button, "sceneName", game);
                 Kit.Set(button, "trainingType", PanelKeyMapping.GetTrainingType(panelKeys[p]));
                 Kit.Set(button, "projectName", game);
+                if (game == Bf.Name) Kit.Set(button, "skipPanelTimeCheck", true);
             }
             for (int i = 0; i < panels.Length; i++)
             {
