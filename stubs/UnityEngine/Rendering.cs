@@ -27,18 +27,18 @@ namespace UnityEngine
         public int pixelHeight => Screen.height;
         public float aspect { get => (float)Screen.width / Screen.height; set { } }
 
-        // Orthographic projection about the camera's position; the camera looks down +z.
+        // Orthographic projection about the camera's position along its own axes; unrotated, it looks down +z.
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
             float h = orthographicSize, w = h * aspect;
-            var c = transform.position;
-            return new Vector3(c.x + (p.x / Screen.width * 2f - 1f) * w, c.y + (p.y / Screen.height * 2f - 1f) * h, c.z + p.z);
+            var t = transform;
+            return t.position + t.right * ((p.x / Screen.width * 2f - 1f) * w) + t.up * ((p.y / Screen.height * 2f - 1f) * h) + t.forward * p.z;
         }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             float h = orthographicSize, w = h * aspect;
-            var c = transform.position;
-            return new Vector3(((p.x - c.x) / w + 1f) * 0.5f * Screen.width, ((p.y - c.y) / h + 1f) * 0.5f * Screen.height, p.z - c.z);
+            var d = p - transform.position;
+            return new Vector3((Vector3.Dot(d, transform.right) / w + 1f) * 0.5f * Screen.width, (Vector3.Dot(d, transform.up) / h + 1f) * 0.5f * Screen.height, Vector3.Dot(d, transform.forward));
         }
         public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(new Vector3(p.x * Screen.width, p.y * Screen.height, p.z));
         public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
