@@ -293,8 +293,9 @@ public class XqBoardManager : MonoBehaviour
             return cachedWorldPosition;
         }
         
-        // Example: with cellSize 1 and offset (-4, -4.5, 0), cell (4, 9) maps to (0, 4.5, 0).
-        Vector3 worldPos = new Vector3(boardPos.x * cellSize, boardPos.y * cellSize, 0) + boardOffset;
+        // Example: with cellSize 1 and offset (-4, -4.5, 0), cell (4, 9) maps to (0, 4.5, 0). The
+        // board's scale applies as in GetBoardPosition, so a tap maps back to the cell drawn there.
+        Vector3 worldPos = Vector3.Scale(new Vector3(boardPos.x * cellSize, boardPos.y * cellSize, 0), transform.localScale) + boardOffset;
         
         // 更新缓存
         if (enablePerformanceOptimization)
