@@ -152,6 +152,8 @@ public class YcCircleController : MonoBehaviour
     
     private IEnumerator ExpansionCoroutine()
     {
+        // 等待一帧，先让 Start 记录初始缩放 (a fresh clone runs Start after this call; without the wait the target scale is zero)
+        yield return null;
         // 预计算起始位置和目标位置
         CalculateMovementData();
         

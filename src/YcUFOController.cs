@@ -121,6 +121,8 @@ public class YcUFOController : MonoBehaviour
     /// </summary>
     private System.Collections.IEnumerator ExpansionCoroutine()
     {
+        // 等待一帧，先让 Start 记录初始缩放 (a fresh clone runs Start after this call; without the wait the target scale is zero)
+        yield return null;
         // 计算移动数据
         CalculateMovementData();
         
