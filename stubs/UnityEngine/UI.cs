@@ -49,6 +49,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
+    [RequireComponent(typeof(RectTransform))]
     public class Graphic : Behaviour
     {
         public virtual Color color { get; set; } = Color.white;
