@@ -13,7 +13,7 @@ namespace Host.Scenes
         {
             Kit.MainCamera();
             var canvas = Kit.Canvas().transform;
-            var gm = Kit.Add<TrGameManager>("GameManager");
+            var gm = Kit.Add<global::GuitusaiPao.TrGameManager>("GameManager");
             var menu = Kit.Panel("menuPanel", canvas);
             var start = Kit.Panel("startPanel", canvas);
             var over = Kit.Panel("gameOverPanel", canvas);

@@ -101,7 +101,7 @@ public class BfTests
         server.AddPaidAccount(7, "13911112222", "pw7");
         var output = HostRun.Run("MainScene", 16, "0.5 type accountInput 13911112222", "0.6 type passwordInput pw7", "0.7 click agreementToggle",
             "1 click loginButton", "2.5 click startTrainingButton", "3 click jingxicijiButton", "4 click BfButton", "5 click LocalVideoButton",
-            "6 click OpenVideoButton", "8 click TrReturnButton", "12.5 click startTrainingButton", "13 click jingxicijiButton", "14 click BfButton");
+            "6 click OpenVideoButton", "8 click TrReturnButton", "8.5 click confirmButton", "12.5 click startTrainingButton", "13 click jingxicijiButton", "14 click BfButton");
         Assert.Equal(2, Regex.Matches(output, "== scene Bf").Count);
         Assert.Contains(file, PlayerPrefs.GetString("BfVideoHistory"));
         Assert.True((bool)Host.Kit.Get(UnityEngine.Object.FindObjectOfType<TrReturnButton>(), "skipCountdownForScene"));

@@ -18,8 +18,8 @@ public class GuitusaiPaoTests
         Assert.Contains("WarningText(Clone): 我要追上你了！", screens[2]);
         Assert.Contains("Canvas/gameOverPanel", screens[2]);
         Assert.Contains("Canvas/scoreText: Score: 0", screens[3]);
-        var gm = Object.FindObjectOfType<TrGameManager>();
-        Assert.Equal(TrGameManager.GameState.Playing, gm.currentState);
+        var gm = Object.FindObjectOfType<GuitusaiPao.TrGameManager>();
+        Assert.Equal(GuitusaiPao.TrGameManager.GameState.Playing, gm.currentState);
         var popups = (Queue<GameObject>)Kit.Get(gm, "scorePopupPool");
         Assert.Equal(popups.Count, popups.Distinct().Count());
     }

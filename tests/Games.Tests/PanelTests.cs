@@ -34,7 +34,7 @@ public class PanelTests
         var output = Run(server, "1 click startTrainingButton", "1.5 click naoshijueButton", "2 click dormetoButton", "2 click yuzhoudazhanButton", "3 screen");
         var screen = output.Split("== screen")[1];
         Assert.Contains("今日训练时间已用完\\n请明天再来", screen);
-        Assert.Single(new[] { "dormetoButton/Text", "yuzhoudazhanButton/Text" }, screen.Contains);
+        Assert.Single(screen.Split('\n'), l => l.StartsWith("MainCanvas/NaoshijuePanel/") && l.EndsWith("Button/Text: " + l.Split('/')[2].Replace("Icon", "")));
         Assert.DoesNotContain("== scene dormeto", output);
         Assert.DoesNotContain("== scene yuzhoudazhan", output);
     }
