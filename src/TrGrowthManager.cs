@@ -792,6 +792,9 @@ public class TrGrowthManager : MonoBehaviour
         tipsText = null;
     }
 
+    // 本地经验值按用户分开保存，换账号时不会带入上一个账号的经验
+    private static string LocalExperienceKey => "LocalExperience_" + (TrUserManager.Instance?.CurrentUser?.id ?? 0);
+
     // 保存当前经验值到本地
     private void SaveLocalExperience()
     {
@@ -803,7 +806,7 @@ public class TrGrowthManager : MonoBehaviour
                 experience = currentExp,
                 RequiredExp = GetRequiredExpForNextLevel(currentExp)
             });
-            PlayerPrefs.SetString("LocalExperience", data);
+            PlayerPrefs.SetString(LocalExperienceKey, data);
             PlayerPrefs.Save();
         }
         catch (Exception)
@@ -832,7 +835,7 @@ public class TrGrowthManager : MonoBehaviour
     {
         try
         {
-            string data = PlayerPrefs.GetString("LocalExperience", "");
+            string data = PlayerPrefs.GetString(LocalExperienceKey, "");
             if (string.IsNullOrEmpty(data))
             {
                 return false;

@@ -86,10 +86,27 @@ namespace Host.Scenes
             Kit.Set(growth, "expSlider", Kit.Add<Slider>("ExpSlider", main.transform));
             Kit.Set(growth, "tipsText", Kit.Add<Text>("TipsText", main.transform));
             Kit.Set(growth, "characterImage", Kit.Add<Image>("CharacterImage", main.transform));
+            Kit.Set(growth, "characterSprites", Enumerable.Range(1, 10).Select(level => Sprite.Blank("Level" + level)).ToArray());
             Kit.Add<TrProject.Managers.TrUpdateManager>("TrUpdateManager");
-            Kit.Add<TrProject.UI.TrUpdateUIController>("TrUpdateUIController", main.transform);
-            Kit.Add<TrNewUserGuidePanel>("TrNewUserGuidePanel", main.transform);
-            Kit.Add<TrTooltipController>("TrTooltipController", main.transform);
+            var update = Kit.Add<TrProject.UI.TrUpdateUIController>("TrUpdateUIController", main.transform);
+            var updatePanel = Kit.Panel("updatePanel", main.transform);
+            Kit.Set(update, "updatePanel", updatePanel);
+            foreach (var text in new[] { "versionText", "updateContentText", "fileSizeText", "progressText", "speedText" })
+                Kit.Set(update, text, Kit.Add<Text>(text, updatePanel.transform));
+            Kit.Set(update, "closeButton", Kit.Button("updateCloseButton", updatePanel.transform, "关闭"));
+            var download = Kit.Button("downloadButton", updatePanel.transform, "下载");
+            download.onClick.AddListener(update.OpenDownloadPage);
+            Kit.Set(update, "downloadButton", download.gameObject);
+            var guide = Kit.Add<TrNewUserGuidePanel>("TrNewUserGuidePanel", main.transform);
+            Kit.Set(guide, "closeButton", Kit.Button("guideCloseButton", main.transform, "关闭"));
+            Kit.Set(guide, "saveButton", Kit.Button("guideSaveButton", main.transform, "保存"));
+            var guidePanel = Kit.Panel("guidePanel", main.transform);
+            Kit.Set(guide, "guidePanel", guidePanel);
+            var guideImage = Kit.Add<Image>("guideImage", guidePanel.transform);
+            guideImage.sprite = Sprite.Blank("NewUserGuide");
+            Kit.Set(guide, "guideImage", guideImage);
+            var tooltip = Kit.Go("TrTooltipController", main.transform, typeof(CanvasGroup), typeof(TrTooltipController));
+            Kit.Add<Text>("TooltipText", tooltip.transform);
         }
     }
 }

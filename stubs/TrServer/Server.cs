@@ -72,6 +72,9 @@ namespace TrServer
         }
         readonly Dictionary<(int user, string key), JsonObject> panelOverrides = new Dictionary<(int, string), JsonObject>();
 
+        /// <summary>Sets the version data that the update check answers from (as the server's admin does).</summary>
+        public void SetVersion(string latestVersion, bool isForceUpdate) { lock (gate) { version["latestVersion"] = latestVersion; version["isForceUpdate"] = isForceUpdate; } }
+
         /// <summary>Training minutes held for a user, project and day.</summary>
         public int TrainingMinutes(int user, string project, string date) { lock (gate) return training.TryGetValue((user, project, date), out var t) ? t.minutes : 0; }
 
@@ -214,10 +217,8 @@ namespace TrServer
                 Reply(ctx, 200, Ok(null, new JsonObject { ["hasReceived"] = has, ["rewardType"] = F("reward_type"), ["checkDate"] = F("check_date") })); return;
             }
             var g = growth.GetValueOrDefault(user, (0, 1));
-            if (F("reward_date") != "")
-            {
-                if (rewards.Add((user, F("reward_date"), F("reward_type")))) g = (g.Item1 + I("exp_amount"), LevelOf(g.Item1 + I("exp_amount")));
-            }
+            // a reward record marks the day's reward as received; the experience itself comes with the app's own sync
+            if (F("reward_date") != "") rewards.Add((user, F("reward_date"), F("reward_type")));
             else g = (I("experience"), LevelOf(I("experience")));
             growth[user] = g;
             int next = g.Item2 < Thresholds.Length ? Thresholds[g.Item2] : Thresholds[^1];

@@ -51,6 +51,23 @@ public sealed class TrServerRun : IDisposable
     public PanelSetting PanelSetting(int user, string panelKey) =>
         JsonUtility.FromJson<PanelSettingsResponse>(http.GetStringAsync(Server.BaseUrl + "api/get_panel_settings.php?user_id=" + user).Result).data.panels.Single(p => p.PanelKey == panelKey);
 
+    public void PostGrowth(UserData user, string cookie, int experience)
+    {
+        var req = new HttpRequestMessage(HttpMethod.Post, Server.BaseUrl + "update_growth.php")
+        { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["user_id"] = user.id.ToString(), ["experience"] = experience.ToString() }) };
+        req.Headers.Add("Cookie", cookie);
+        http.Send(req).EnsureSuccessStatusCode();
+    }
+
+    /// <summary>The experience that get_user_growth.php holds for the user.</summary>
+    public int GrowthExperience(UserData user, string cookie)
+    {
+        var req = new HttpRequestMessage(HttpMethod.Post, Server.BaseUrl + "get_user_growth.php") { Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["user_id"] = user.id.ToString() }) };
+        req.Headers.Add("Cookie", cookie);
+        var json = http.Send(req).Content.ReadAsStringAsync().Result;
+        return int.Parse(System.Text.RegularExpressions.Regex.Match(json, "\"experience\":(\\d+)").Groups[1].Value);
+    }
+
     public void Dispose() { Server.Dispose(); TrAPIConfig.BaseUrl = null; }
 }
 
