@@ -18,6 +18,8 @@ namespace Host
 
         public bool Run(string scene, float seconds, List<Actions.Action> actions, string dataDir, Action setup = null)
         {
+            if (!Runtime.AppAssemblies.Contains(typeof(TrGameManager).Assembly)) Runtime.AppAssemblies.Add(typeof(TrGameManager).Assembly);
+            Runtime.KeepStatic = f => f.DeclaringType == typeof(TrProject.Config.TrAPIConfig);
             Runtime.Reset(dataDir ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "games-data"));
             Runtime.Output = output.WriteLine;
             Runtime.SceneNames = SceneList.Names.ToList();

@@ -37,8 +37,28 @@ namespace UnityEngine
         public static void MarkPrefab(GameObject go) { foreach (var t in SelfAndDescendants(go.transform)) t.gameObject.sceneHandle = PrefabScene; }
         public static IEnumerable<GameObject> AllObjects => objects.Where(g => !g.destroyed);
 
+        /// <summary>The app's own assemblies (set by the host): a new launch gives their static fields their first values again.</summary>
+        public static readonly List<Assembly> AppAssemblies = new List<Assembly>();
+        /// <summary>Static fields that are settings rather than state (the host's server address): a new launch keeps them.</summary>
+        public static Func<FieldInfo, bool> KeepStatic = f => false;
+        static Dictionary<FieldInfo, object> firstStatics;
+        static object CopyOf(object v) => v is Array || v == null ? v : v is IList || v is IDictionary ? Activator.CreateInstance(v.GetType(), v) : v;
+        static void ResetStatics()
+        {
+            var fields = AppAssemblies.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters)
+                .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                .Where(f => !f.IsInitOnly && !f.IsLiteral && !KeepStatic(f));
+            if (firstStatics == null)
+            {
+                firstStatics = new Dictionary<FieldInfo, object>();
+                foreach (var f in fields) try { firstStatics[f] = CopyOf(f.GetValue(null)); } catch (Exception) { }
+                return;
+            }
+            foreach (var kv in firstStatics) try { kv.Key.SetValue(null, CopyOf(kv.Value)); } catch (Exception) { }
+        }
+
         /// <summary>A fresh start, as a new launch of the app: every object is destroyed through its life cycle, the clock,
-        /// input, random numbers and the engine's events start over.</summary>
+        /// input, random numbers, the engine's events and the app's static fields start over.</summary>
         public static void Reset(string persistentDataPath = null)
         {
             foreach (var g in objects.Where(g => !g.destroyed && g.transform.parent == null).ToList()) DestroyNow(g);
@@ -53,6 +73,7 @@ namespace UnityEngine
             Random.InitState(12345);
             SceneManagement.SceneManager.ResetEvents();
             Application.ResetEvents();
+            ResetStatics();
             PlayerPrefs.Reload();
         }
 
