@@ -111,7 +111,7 @@ public class CameraBehaviour : MonoBehaviour
             if (target != null)
             {
                 // 计算生成位置
-                float targetRotationZ = target.rotation.z;
+                float targetRotationZ = target.eulerAngles.z;
                 int maxOffset = targetRotationZ < 180 ? 10 : -10;
                 int minOffset = targetRotationZ < 180 ? 8 : -8;
 
