@@ -381,6 +381,42 @@ namespace UnityEngine
     public static class Physics
     {
         public static bool autoSimulation { get; set; } = true;
+
+        static HashSet<(Collider a, Collider b)> touching = new HashSet<(Collider, Collider)>();
+        /// <summary>One fixed step: overlapping pairs where one has a body (a Rigidbody, or a CharacterController) raise
+        /// OnTriggerEnter/Exit, or OnCollisionEnter/Exit where neither is a trigger and one body is not kinematic. A collider
+        /// that is turned off or destroyed leaves without an Exit, as in Unity.</summary>
+        internal static void Step()
+        {
+            var cols = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < cols.Count; i++)
+                for (int j = i + 1; j < cols.Count; j++)
+                {
+                    Collider a = cols[i], b = cols[j];
+                    if (!Body(a) && !Body(b) || a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody) continue;
+                    if (!a.isTrigger && !b.isTrigger && !Moving(a) && !Moving(b)) continue;
+                    if (a.bounds.Intersects(b.bounds)) now.Add((a, b));
+                }
+            foreach (var p in now) if (!touching.Contains(p)) Raise(p.Item1, p.Item2, "Enter");
+            foreach (var p in touching) if (!now.Contains(p) && cols.Contains(p.a) && cols.Contains(p.b)) Raise(p.a, p.b, "Exit");
+            touching = now;
+        }
+        static bool Body(Collider c) => c is CharacterController || c.attachedRigidbody != null;
+        static bool Moving(Collider c) => c.attachedRigidbody is Rigidbody r && !r.isKinematic;
+        static void Raise(Collider a, Collider b, string phase)
+        {
+            bool trigger = a.isTrigger || b.isTrigger;
+            Send(a, (trigger ? "OnTrigger" : "OnCollision") + phase, trigger ? (object)b : new Collision { collider = b });
+            Send(b, (trigger ? "OnTrigger" : "OnCollision") + phase, trigger ? (object)a : new Collision { collider = a });
+        }
+        static void Send(Collider target, string message, object arg)
+        {
+            if (target.destroyed || !target.gameObject.activeInHierarchy) return;
+            foreach (var c in target.gameObject.components.ToList())
+                if (c is MonoBehaviour mb && mb.enabled && !mb.destroyed) Runtime.Call(mb, message, arg);
+        }
+        internal static void Reset() => touching.Clear();
         public static bool Raycast(Ray ray, out RaycastHit hit) => Raycast(ray, out hit, Mathf.Infinity);
         public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
         {

@@ -49,7 +49,7 @@ namespace UnityEngine
             Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = Time.fixedTime = 0f; Time.frameCount = 0; Time.timeScale = 1f;
             ActiveSceneHandle = 0; LevelLoadTime = 0f;
             Input.Reset();
-            Physics2D.Reset();
+            Physics2D.Reset(); Physics.Reset();
             Random.InitState(12345);
             SceneManagement.SceneManager.ResetEvents();
             Application.ResetEvents();
@@ -330,7 +330,7 @@ namespace UnityEngine
             if (pendingScene != null) { var s = pendingScene; pendingScene = null; BuildScene(s); }
         }
         /// <summary>Physics and tweens hook in here (Physics2D, DOTween).</summary>
-        public static Action<float> PhysicsStep = Physics2D.Step;
+        public static Action<float> PhysicsStep = dt => { Physics2D.Step(dt); Physics.Step(); };
         public static Action TweenStep;
 
         /// <summary>The end of the run: OnApplicationQuit to every live script, Application.quitting, PlayerPrefs saved.</summary>
