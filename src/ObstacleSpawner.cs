@@ -27,6 +27,7 @@ public class ObstacleSpawner : MonoBehaviour
     private float timer = 0f;
     private bool isInitialized = false;
     private Queue<GameObject>[] obstaclePools;
+    private Dictionary<GameObject, Coroutine> recycleCoroutines = new Dictionary<GameObject, Coroutine>();
     
     private Camera cachedCamera;
     private Transform cachedTransform;
@@ -234,9 +235,13 @@ public class ObstacleSpawner : MonoBehaviour
 
         activeObstacles.Add(obstacle);
 
-        // Recycles after destroyTime unless already deactivated, which the active check in the
-        // coroutine handles.
-        StartCoroutine(AutoRecycleObstacle(obstacle, randomIndex, destroyTime));
+        // Recycles after destroyTime unless already deactivated; a reused obstacle's earlier timer
+        // is stopped first, so it can't recycle this fall early.
+        if (recycleCoroutines.TryGetValue(obstacle, out Coroutine oldRecycle) && oldRecycle != null)
+        {
+            StopCoroutine(oldRecycle);
+        }
+        recycleCoroutines[obstacle] = StartCoroutine(AutoRecycleObstacle(obstacle, randomIndex, destroyTime));
 
         if (xiaomaokongzhiqi.Instance != null)
         {
