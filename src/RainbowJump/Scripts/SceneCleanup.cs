@@ -17,8 +17,8 @@ namespace RainbowJump.Scripts
         public bool enableDebugLog = false;
         
         /// <summary>
-        /// The first instance wins. A copy brought in by reloading a scene destroys itself in
-        /// Awake.
+        /// The first instance wins. A second copy in the same scene destroys itself in Awake; the
+        /// instance lives with its scene, so later scenes are left alone.
         /// </summary>
         private static SceneCleanup instance;
         
@@ -31,9 +31,6 @@ namespace RainbowJump.Scripts
             if (instance == null)
             {
                 instance = this;
-                // Persists across loads so the sceneLoaded handler keeps running for every later
-                // scene.
-                DontDestroyOnLoad(gameObject);
                 
                 // 监听场景加载事件
                 if (cleanupOnSceneLoad)
