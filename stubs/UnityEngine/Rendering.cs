@@ -335,6 +335,7 @@ namespace UnityEngine
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { playing = false; if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) count = 0; }
         public void Pause() { playing = false; }
         public void Clear() { count = 0; }
+        public void Clear(bool withChildren) { count = 0; }
         public void Emit(int n) { count += n; }
         public bool IsAlive() => playing || count > 0;
 

@@ -340,6 +340,12 @@ namespace UnityEngine
             Application.RaiseQuitting();
             PlayerPrefs.Save();
         }
+        /// <summary>The app goes to the background (false) or comes back (true): OnApplicationFocus and OnApplicationPause to every live script, Application.focusChanged.</summary>
+        public static void ApplicationFocus(bool focus)
+        {
+            foreach (var b in LiveBehaviours()) { Call(b, "OnApplicationFocus", focus); Call(b, "OnApplicationPause", !focus); }
+            Application.RaiseFocus(focus);
+        }
 
         // ---------- scenes ----------
         public static event Action<string> SceneLoading;
