@@ -24,11 +24,11 @@ public class jxqCharacter : MonoBehaviour
     public bool Unlock() {
       // An already unlocked car returns true without charging coins.
       if(IsUnlocked) return true;
-      if(EvdeRen.Instance != null && EvdeRen.Instance.Coins >= price) {
+      if(jxqCoinManager.Instance != null && jxqCoinManager.Instance.Coins >= price) {
         // The unlock is saved before the coins are removed.
         PlayerPrefs.SetInt(carID, 1); //解锁成功
         PlayerPrefs.Save();
-        EvdeRen.Instance.RemoveCoins(price);
+        jxqCoinManager.Instance.RemoveCoins(price);
         return true;
       }
       return false;
