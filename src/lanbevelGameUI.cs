@@ -604,9 +604,6 @@ public class lanbevelGameUI : MonoBehaviour
             // 停止所有协程
             StopAllCoroutines();
 
-            // 重新初始化UI事件
-            InitializeUI();
-
             Debug.Log("GameUI: UI状态重置完成");
         }
         catch (System.Exception e)
