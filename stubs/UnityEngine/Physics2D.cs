@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's physics (2D, and the few 3D calls): plain. Bodies integrate velocity, gravity and
-// forces; colliders give axis-aligned bounds; overlapping pairs raise trigger and collision messages each fixed step,
-// and a dynamic body stops against a solid one. No rotation of shapes, friction or bounce.
+// forces; colliders give axis-aligned bounds (an edge collider is its line, a solid one ground to stand on); overlapping
+// pairs raise trigger and collision messages each fixed step, and a dynamic body stops against a solid one; a wheel
+// joint's motor rolls its body. No rotation of shapes, friction or bounce.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -120,6 +121,20 @@ namespace UnityEngine
                 return (mx - mn) * 0.5f + new Vector2(0.01f, 0.01f);
             }
         }
+        internal Vector2[] WorldPoints => points.Select(p => (Vector2)transform.TransformPoint(p + offset)).ToArray();
+        /// <summary>The highest point of the line at world x (the ground under x), or null past its ends.</summary>
+        internal float? SurfaceAt(float x)
+        {
+            float? best = null; var w = WorldPoints;
+            for (int i = 0; i + 1 < w.Length; i++)
+            {
+                Vector2 a = w[i], b = w[i + 1];
+                if (x < Mathf.Min(a.x, b.x) || x > Mathf.Max(a.x, b.x)) continue;
+                float y = a.x == b.x ? Mathf.Max(a.y, b.y) : Mathf.Lerp(a.y, b.y, (x - a.x) / (b.x - a.x));
+                if (best == null || y > best) best = y;
+            }
+            return best;
+        }
         internal Vector2 EdgeCenter
         {
             get
@@ -167,6 +182,8 @@ namespace UnityEngine
     public struct JointMotor2D { public float motorSpeed { get; set; } public float maxMotorTorque { get; set; } }
     public class Joint2D : Behaviour { public Rigidbody2D connectedBody { get; set; } }
     public class AnchoredJoint2D : Joint2D { public Vector2 anchor { get; set; } public Vector2 connectedAnchor { get; set; } }
+    /// <summary>Plain: the joint holds its object at its anchor on the connected body; with the motor on and its (solid) circle
+    /// on the ground, the connected body rolls at the wheel's rim speed, no slip (negative speed rolls to +x).</summary>
     public sealed class WheelJoint2D : AnchoredJoint2D
     {
         public JointMotor2D motor { get; set; }
@@ -193,6 +210,8 @@ namespace UnityEngine
 
         internal static bool Overlaps(Collider2D a, Collider2D b)
         {
+            if (a is EdgeCollider2D ea && !(b is EdgeCollider2D)) return Meets(ea, b, 0f);
+            if (b is EdgeCollider2D eb && !(a is EdgeCollider2D)) return Meets(eb, a, 0f);
             if (a is CircleCollider2D ca && b is CircleCollider2D cb) { float r = ca.WorldRadius + cb.WorldRadius; return (ca.Center - cb.Center).sqrMagnitude < r * r; }
             if (a is CircleCollider2D c1) return CircleBox(c1, b);
             if (b is CircleCollider2D c2) return CircleBox(c2, a);
@@ -200,6 +219,33 @@ namespace UnityEngine
             return Mathf.Abs(pa.x - pb.x) < ha.x + hb.x && Mathf.Abs(pa.y - pb.y) < ha.y + hb.y;
         }
         static Vector2 CenterOf(Collider2D c) => c is EdgeCollider2D e ? e.EdgeCenter : c.Center;
+        /// <summary>An edge collider is its line: another shape meets it where a segment comes within the shape (grown by pad).</summary>
+        static bool Meets(EdgeCollider2D e, Collider2D c, float pad)
+        {
+            var w = e.WorldPoints; Vector2 p = c.Center, h = c.HalfSize + new Vector2(pad, pad);
+            for (int i = 0; i + 1 < w.Length; i++)
+                if (c is CircleCollider2D cc ? DistanceToSegment(p, w[i], w[i + 1]) < cc.WorldRadius + pad : SegmentInBox(w[i], w[i + 1], p - h, p + h)) return true;
+            return false;
+        }
+        static float DistanceToSegment(Vector2 p, Vector2 a, Vector2 b)
+        {
+            var ab = b - a; float t = ab.sqrMagnitude > 0f ? Mathf.Clamp01(Vector2.Dot(p - a, ab) / ab.sqrMagnitude) : 0f;
+            return (p - (a + ab * t)).magnitude;
+        }
+        static bool SegmentInBox(Vector2 a, Vector2 b, Vector2 min, Vector2 max)
+        {
+            float t0 = 0f, t1 = 1f; var d = b - a;
+            for (int ax = 0; ax < 2; ax++)
+            {
+                if (Mathf.Abs(d[ax]) < 1e-8f) { if (a[ax] < min[ax] || a[ax] > max[ax]) return false; continue; }
+                float u = (min[ax] - a[ax]) / d[ax], v = (max[ax] - a[ax]) / d[ax];
+                t0 = Mathf.Max(t0, Mathf.Min(u, v)); t1 = Mathf.Min(t1, Mathf.Max(u, v));
+                if (t0 > t1) return false;
+            }
+            return true;
+        }
+        /// <summary>Below a solid edge's line at its centre's x: the ground pushes it up (a body that sank in one step too).</summary>
+        static bool Sunk(Collider2D a, Collider2D b) => b is EdgeCollider2D e && e.SurfaceAt(a.Center.x) is float s && a.Center.y - a.HalfSize.y < s;
         static bool CircleBox(CircleCollider2D c, Collider2D box)
         {
             Vector2 bc = CenterOf(box), h = box.HalfSize, p = c.Center;
@@ -212,11 +258,19 @@ namespace UnityEngine
         {
             foreach (var rb in Object.FindObjectsOfType<Rigidbody2D>()) rb.Integrate(dt);
             var cols = All();
+            foreach (var j in Object.FindObjectsOfType<WheelJoint2D>().Where(j => j.enabled && j.connectedBody != null && j.connectedBody.simulated))
+            {
+                var body = j.connectedBody;
+                j.transform.position += (Vector3)((Vector2)body.transform.TransformPoint(j.connectedAnchor) - (Vector2)j.transform.TransformPoint(j.anchor));
+                var wheel = j.GetComponents<CircleCollider2D>().FirstOrDefault(c => !c.isTrigger && c.Live);
+                if (j.useMotor && j.motor.maxMotorTorque > 0f && wheel != null && cols.Any(b => !b.isTrigger && b.attachedRigidbody != body && Touching(wheel, b)))
+                    body.linearVelocity = new Vector2(-j.motor.motorSpeed * Mathf.Deg2Rad * wheel.WorldRadius, body.linearVelocity.y);
+            }
             // push dynamic bodies out of solid colliders
             foreach (var a in cols.Where(c => !c.isTrigger && c.attachedRigidbody is Rigidbody2D r && r.bodyType == RigidbodyType2D.Dynamic && r.simulated))
                 foreach (var b in cols)
                 {
-                    if (b == a || b.isTrigger || b.attachedRigidbody == a.attachedRigidbody || ignored.Contains((a, b)) || !Overlaps(a, b)) continue;
+                    if (b == a || b.isTrigger || b.attachedRigidbody == a.attachedRigidbody || ignored.Contains((a, b)) || !Overlaps(a, b) && !Sunk(a, b)) continue;
                     Separate(a, b);
                 }
             var now = new HashSet<(Collider2D, Collider2D)>();
@@ -238,6 +292,8 @@ namespace UnityEngine
         static bool Dynamic(Rigidbody2D r) => r != null && r.bodyType == RigidbodyType2D.Dynamic;
         static bool Touching(Collider2D a, Collider2D b)
         {
+            if (a is EdgeCollider2D ea && !(b is EdgeCollider2D)) return Meets(ea, b, 0.02f);
+            if (b is EdgeCollider2D eb && !(a is EdgeCollider2D)) return Meets(eb, a, 0.02f);
             Vector2 pa = CenterOf(a), pb = CenterOf(b), ha = a.HalfSize + new Vector2(0.02f, 0.02f), hb = b.HalfSize;
             return Mathf.Abs(pa.x - pb.x) < ha.x + hb.x && Mathf.Abs(pa.y - pb.y) < ha.y + hb.y;
         }
@@ -245,6 +301,15 @@ namespace UnityEngine
         {
             var rb = a.attachedRigidbody;
             Vector2 pa = CenterOf(a), pb = CenterOf(b), ha = a.HalfSize, hb = b.HalfSize;
+            if (b is EdgeCollider2D e)
+            {
+                // up onto the line at the centre's x; a shape that only crosses the line beside its centre stays
+                float lift = (e.SurfaceAt(pa.x) ?? float.MinValue) - (pa.y - ha.y);
+                if (lift <= 0f) return;
+                rb.transform.position += new Vector3(0f, lift);
+                if (rb.linearVelocity.y < 0f) rb.linearVelocity = new Vector2(rb.linearVelocity.x, -rb.linearVelocity.y * Bounce(a, b));
+                return;
+            }
             float ox = ha.x + hb.x - Mathf.Abs(pa.x - pb.x), oy = ha.y + hb.y - Mathf.Abs(pa.y - pb.y);
             var v = rb.linearVelocity;
             if (ox < oy) { float s = pa.x < pb.x ? -1f : 1f; rb.transform.position += new Vector3(s * ox, 0f); if (v.x * s < 0f) v.x = -v.x * Bounce(a, b); }

@@ -274,5 +274,11 @@ namespace UnityEngine.U2D
     public class SpriteShapeController : MonoBehaviour
     {
         public Spline spline { get; } = new Spline();
+        // as Unity's autoUpdateCollider: an EdgeCollider2D beside it follows the spline
+        void LateUpdate()
+        {
+            var edge = GetComponent<EdgeCollider2D>();
+            if (edge != null) edge.points = Enumerable.Range(0, spline.GetPointCount()).Select(i => (Vector2)spline.GetPosition(i)).ToArray();
+        }
     }
 }
