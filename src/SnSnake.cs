@@ -13,7 +13,7 @@ public class SnSnake : MonoBehaviour
 
     [Header("屏幕边界设置")]
     public float screenBoundaryX = 9f;
-    public float screenBoundaryY = 4f;
+    public float screenBoundaryY = 4.5f;
 
     [Header("安卓摇杆控制")]
     public RectTransform joystickArea;
