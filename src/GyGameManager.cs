@@ -342,9 +342,8 @@ public class GyGameManager : MonoBehaviour
         // The world is cleared before the state changes, because entering InGame builds the level
         // straight away. Player and grid are initialized here and again in InitializeLevel.
         ResetWorldForNewLevel();
-        // If the state is already InGame, as with a restart or an automatic next level, this
-        // returns early and StartGame does not run, so no new enemy wave is started.
-        SetGameState(GameState.InGame, false);
+        // Forced, so a restart while already InGame runs StartGame again and starts the waves anew.
+        SetGameState(GameState.InGame, true);
     }
 
     private void ResetWorldForNewLevel()

@@ -220,17 +220,11 @@ public abstract class GySkillBase : MonoBehaviour
     /// <param name="other">碰撞对象</param>
     protected virtual void OnTriggerEnter2D(Collider2D other)
     {
-        // 检查是否击中敌人
-        GyEnemy enemy = other.GetComponent<GyEnemy>();
-        if (enemy != null)
-        {
-            HitEnemy(enemy);
-        }
+        // 敌人由GyEnemy的OnTriggerEnter2D交给HitEnemy，每次接触只击中一次
         
         // 检查是否击中边界
         if (other.CompareTag("UI"))
         {
-            // The boundary check runs even after an enemy hit in the same callback.
             OnHitBoundary();
         }
     }
