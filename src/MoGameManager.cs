@@ -391,12 +391,11 @@ public class MoGameManager : MonoBehaviour
             bool hasMole = false;
             foreach (MoMole mole in activeMoles)
             {
-                // A hole counts as occupied when a mole sits within 0.1 of its position. SpawnMole
-                // places moles 0.5 above the hole, so that check does not match them, and every
-                // hole stays listed as free.
+                // A hole counts as occupied when a mole sits within 0.1 of its spawn point, 0.5
+                // above the hole (see below).
                 if (mole != null && Vector3.Distance(
                     new Vector3(mole.transform.position.x, mole.transform.position.y, mole.transform.position.z), 
-                    hole.position) < 0.1f)
+                    hole.position + new Vector3(0, 0.5f, 0)) < 0.1f)
                 {
                     hasMole = true;
                     break;
