@@ -20,6 +20,9 @@ public class FrUIAdapter : MonoBehaviour
 
     public static FrUIAdapter Instance { get; private set; }
 
+    // 按DPI划分的设备类型（本类自己的枚举，不是 UnityEngine.DeviceType）
+    public enum DeviceType { LowDPI, StandardDPI, HighDPI }
+
     private void Awake()
     {
         // 确保自适应效果保持在保持单例模式

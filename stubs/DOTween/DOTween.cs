@@ -103,7 +103,6 @@ namespace DG.Tweening
             foreach (var (at, tw) in items)
                 if (now >= at && !tw.completed && !tw.killed) tw.Advance(Mathf.Min(now - at, tw.delay + tw.duration) - tw.elapsed);
         }
-        internal bool Holds(object target) => items.Any(i => i.tween.target == target || i.tween is Sequence s && s.Holds(target));
     }
 
     public class DOTweenComponent : MonoBehaviour { }
@@ -133,7 +132,8 @@ namespace DG.Tweening
             }
         }
         public static Sequence Sequence() => Add(new Sequence());
-        static IEnumerable<Tween> Of(object target) => tweens.Where(t => t.target == target || t is Sequence s && s.Holds(target)).ToList();
+        // as in DOTween, a tween nested in a sequence is out of the active list: by target, only top tweens are found
+        static IEnumerable<Tween> Of(object target) => tweens.Where(t => t.target == target).ToList();
         public static int Kill(object targetOrId, bool complete = false)
         {
             var list = Of(targetOrId).ToList();
