@@ -246,9 +246,18 @@ namespace UnityEngine
             var rb = a.attachedRigidbody;
             Vector2 pa = CenterOf(a), pb = CenterOf(b), ha = a.HalfSize, hb = b.HalfSize;
             float ox = ha.x + hb.x - Mathf.Abs(pa.x - pb.x), oy = ha.y + hb.y - Mathf.Abs(pa.y - pb.y);
+            Vector2 d = ox < oy ? new Vector2(pa.x < pb.x ? -ox : ox, 0f) : new Vector2(0f, pa.y < pb.y ? -oy : oy);
+            // two dynamic bodies share the push and both stop closing in, so a stack rests on the ground
+            var other = Dynamic(b.attachedRigidbody) && b.attachedRigidbody.simulated ? b.attachedRigidbody : null;
+            if (other != null) { d *= 0.5f; Push(other, b, a, -d); }
+            Push(rb, a, b, d);
+        }
+        static void Push(Rigidbody2D rb, Collider2D a, Collider2D b, Vector2 d)
+        {
+            rb.transform.position += (Vector3)d;
             var v = rb.linearVelocity;
-            if (ox < oy) { float s = pa.x < pb.x ? -1f : 1f; rb.transform.position += new Vector3(s * ox, 0f); if (v.x * s < 0f) v.x = -v.x * Bounce(a, b); }
-            else { float s = pa.y < pb.y ? -1f : 1f; rb.transform.position += new Vector3(0f, s * oy); if (v.y * s < 0f) v.y = -v.y * Bounce(a, b); }
+            if (d.x != 0f && v.x * d.x < 0f) v.x = -v.x * Bounce(a, b);
+            if (d.y != 0f && v.y * d.y < 0f) v.y = -v.y * Bounce(a, b);
             rb.linearVelocity = v;
         }
         static float Bounce(Collider2D a, Collider2D b) => Mathf.Max(a.sharedMaterial?.bounciness ?? 0f, b.sharedMaterial?.bounciness ?? 0f);
