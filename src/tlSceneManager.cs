@@ -87,8 +87,8 @@ public class tlSceneManager : MonoBehaviour
         // 执行清理
         yield return StartCoroutine(CleanupCurrentScene());
         
-        // 等待清理完成
-        yield return new WaitForSeconds(cleanupDelay);
+        // 等待清理完成（PauseGame已把timeScale设为0，按真实时间等待）
+        yield return new WaitForSecondsRealtime(cleanupDelay);
         
         // 加载目标场景
         yield return StartCoroutine(LoadSceneAsync(sceneName));
