@@ -142,7 +142,7 @@ public class HdGameManager : MonoBehaviour
         CurrentState = GameState.Playing;
         currentScore = 0;
         watermelonCreated = false; // 重置西瓜生成标记
-        lastGameOverCheckTime = 0f;
+        lastGameOverCheckTime = Time.time; // 旧水果在本帧末才销毁，首次检查等一个间隔
         
         // 更新UI
         if (uiController != null)
