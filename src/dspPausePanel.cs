@@ -1,0 +1,6 @@
+/// <summary>
+/// 暂停界面
+/// </summary>
+public class dspPausePanel : dspShowHidable
+{
+}
