@@ -4,7 +4,7 @@ using Xunit;
 
 public class TlToulanGameTests
 {
-    // a shot from the screen point (x, 648), let go over the hoop at (1392, 648): 6 world units (648 px) left is a basket, 4 a miss
+    // a shot from the screen point (x, 648), let go over the hoop at (1392, 648): 6 world units (648 px) left is a basket, 7.3 too strong a throw
     static IEnumerable<string> Shot(double t, int x) => new[] { $"{t:0.0} mouse {x} 648 1", $"{t + 0.2:0.0} mouse 1392 648 0.1" };
 
     [Fact]
@@ -15,13 +15,13 @@ public class TlToulanGameTests
         double t = 2;
         foreach (var hit in "HHHMHHHHHH")
         {
-            input.AddRange(Shot(t, hit == 'H' ? 744 : 960));
+            input.AddRange(Shot(t, hit == 'H' ? 744 : 600));
             if (t == 4.5) input.AddRange(new[] { "5.1 mouse 744 648 0.3", "6.3 screen" });
             if (hit == 'M') input.Add($"{t + 4.2:0.0} screen");
-            t += hit == 'H' ? 2.5 : 4.5;
+            t += hit == 'H' ? 2.5 : 5.5;
         }
-        input.AddRange(new[] { "29 screen", "29.5 click restartButton", "30 screen", "30.5 click TrReturnButton", "31 click confirmButton" });
-        var s = HostRun.Run("tlToulanGame", 32, input.ToArray()).Split("== screen");
+        input.AddRange(new[] { "30 screen", "30.5 click restartButton", "31 screen", "31.5 click TrReturnButton", "32 click confirmButton" });
+        var s = HostRun.Run("tlToulanGame", 33, input.ToArray()).Split("== screen");
         Assert.Contains("scoreText: 得分: 2", s[1]);
         Assert.Contains("ballCountText: 剩余: 8/10", s[1]);
         Assert.Contains("comboEffectText: 2 连击!", s[1]);
