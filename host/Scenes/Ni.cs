@@ -1,4 +1,5 @@
-// Scene "Ni" (Ni*): a disc turning clockwise; a tap sends a cow from its centre up to the rim, where it rides along.
+// Scene "Ni" (Ni*): a disc turning clockwise; a tap sends a cow from its centre up to the rim, where it rides along; a cow
+// whose pin head touches another's ends the game.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,7 +31,13 @@ namespace Host.Scenes
             cow.tag = "Player";
             cow.GetComponent<SpriteRenderer>().sprite = Sprite.Blank("cattle");
             cow.GetComponent<BoxCollider2D>().size = new Vector2(0.6f, 0.6f);
+            // the cow's round pin head (见缝插针): two heads that touch, even of two cows on the way, end the game through JfGameManager
+            var head = Kit.Go("PinHead", cow.transform, typeof(CircleCollider2D), typeof(PinHead));
+            head.tag = "PinHead";
+            head.GetComponent<CircleCollider2D>().isTrigger = true;
+            head.GetComponent<CircleCollider2D>().radius = 0.3f;
             Kit.Set(gm, "cattlePrefab", cow);
+            Kit.Add<JfGameManager>("JfGameManager");
         }
     }
 }

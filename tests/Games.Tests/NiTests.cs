@@ -21,4 +21,14 @@ public class NiTests
         Assert.Equal(11, PlayerPrefs.GetInt("NiBestScore"));
         Assert.Contains("== scene MainScene", output);
     }
+
+    [Fact]
+    public void TwoCowsWhosePinHeadsTouchOnTheWayEndTheGame()
+    {
+        // a cow sent 0.05 s behind another: on the way neither rides the rim yet, but their pin heads touch; JfGameManager
+        // ends the game before either scores, and both cows stay
+        var output = HostRun.Run("Ni", 2, "0.5 click StartButton", "1 mouse 960 300", "1.05 mouse 960 300");
+        Assert.Contains("Canvas/GameOverPanel/FinalScoreText: 得分: 0", output);
+        Assert.Equal(2, Object.FindObjectsOfType<NiCattleController>().Length);
+    }
 }
