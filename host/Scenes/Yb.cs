@@ -33,9 +33,7 @@ namespace Host.Scenes
             platform.tag = "qiang";
             Kit.Set(gen, "platformPrefab", platform);
             Kit.Set(gen, "platformSizeX", 1.5f);
-            var coin = Kit.Prefab("Coin", typeof(SpriteRenderer), typeof(BoxCollider2D));
-            coin.tag = "jinbi";
-            coin.GetComponent<BoxCollider2D>().isTrigger = true;
+            var coin = Kit.Prefab("Coin", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(kpCoin));   // a trigger tagged "jinbi"
             coin.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
             Kit.Set(gen, "coinPrefab", coin);
 
@@ -52,6 +50,7 @@ namespace Host.Scenes
             Kit.Set(gm, "platformGenerator", gen);
             Kit.Set(gm, "uiManager", ui);
             Kit.Set(gm, "cameraTransform", cam.transform);
+            Kit.Add<EvdeRen.AudioConfig>("AudioConfig");   // the hop's charge and landing sounds
         }
     }
 }
