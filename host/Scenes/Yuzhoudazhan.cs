@@ -30,6 +30,7 @@ namespace Host.Scenes
             player.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             Kit.Add<YzAudioManager>("AudioManager").gameObject.AddComponent<AudioSource>();
             Kit.Add<YzSceneExitManager>("SceneExitManager");
+            Kit.Go("Background", null, typeof(MeshRenderer), typeof(background)).GetComponent<background>().ScrollX = 0f;   // the starfield scrolls down
         }
 
         static GameObject Ship(string name, System.Type script)
