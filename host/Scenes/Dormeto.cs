@@ -21,6 +21,10 @@ namespace Host.Scenes
             gc.gameOverText.GetComponent<Text>().text = "游戏结束";
             gc.gameOverText.SetActive(false);
             gc.restartButton = Kit.Button("RestartButton", canvas, "重新开始");
+            // a tip that GameTipManager fades out 1.5 s after the clock runs (the bird holds the time until the first tap)
+            var tip = Kit.Panel("TipPanel", canvas);
+            Kit.Add<Text>("TipText", tip.transform).text = "点击屏幕让小鸟飞，穿过柱子得分";
+            Kit.Add<GameTipManager>("GameTipManager", canvas).tipPanel = tip;
 
             var bird = Kit.Prefab("Bird", typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(Animator), typeof(Bird));
             bird.tag = "Player";
