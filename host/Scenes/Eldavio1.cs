@@ -16,7 +16,7 @@ namespace Host.Scenes
             var gm = Kit.Add<eldavio1GameManager>("GameManager");
             var start = Kit.Panel("eldavioStartPanel", canvas);
             var game = Kit.Panel("eldavioGamePanel", canvas);
-            game.GetComponent<Image>().raycastTarget = false;   // the HUD lets clicks through to the field
+            game.AddComponent<sgdGraphicRaycastDisabler>();   // the HUD lets clicks through to the field
             var win = Kit.Panel("eldavioWinPanel", canvas);
             var fail = Kit.Panel("eldavioFailPanel", canvas);
             Kit.Set(gm, "eldavioStartPanel", start);

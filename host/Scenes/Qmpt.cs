@@ -41,7 +41,7 @@ namespace Host.Scenes
             var control = Kit.Add<qmptGameControl>("GameControl");
             Kit.Set(control, "m_GameplayData", data);
             Kit.Set(control, "m_Contents", contents);
-            var ball = Kit.Prefab("Ball", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D), typeof(qmptPlayer), typeof(qmptSphere));
+            var ball = Kit.Prefab("Ball", typeof(SpriteRenderer), typeof(CircleCollider2D), typeof(Rigidbody2D), typeof(qmptPlayer), typeof(qmptSphere), typeof(sgdBallFallingSpeed));
             ball.tag = "Player";
             control.m_PlayerPrefab = ball;
 

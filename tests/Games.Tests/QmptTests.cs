@@ -6,10 +6,10 @@ public class QmptTests
     public void TheGoalWinsTheGroundLosesARestartReplaysAndTheReturnButtonLeavesForMainScene()
     {
         // level 1 is won over the gap; in level 2 the ball rolls off the left edge (a mid-air jump does nothing),
-        // is restarted and won; then the menu and the way out
+        // is restarted and won over the swinging platform; then the menu and the way out
         var output = HostRun.Run("qmpt", 14, "0.5 click LevelButton1", "1 key RightArrow 2", "2.05 key Space", "3.6 screen",
             "4 click ContinueButton", "4.5 key LeftArrow 0.7", "5.6 key Space", "6.5 screen", "7 click RestartButton", "7.5 screen",
-            "7.6 key RightArrow 2.8", "8.7 key Space", "11 screen", "11.5 click MenuButton", "12 screen",
+            "7.6 key RightArrow 2.8", "8.3 key Space", "9.6 key Space", "11 screen", "11.5 click MenuButton", "12 screen",
             "12.5 click TrReturnButton", "13 click confirmButton");
         var s = output.Split("== screen");
         Assert.Contains("win-ui/WinText: 过关！", s[1]);
