@@ -28,6 +28,10 @@ namespace Host.Scenes
             var level = Kit.Add<TextMeshProUGUI>("levelText", game.transform);
             ((RectTransform)level.transform).anchoredPosition = new Vector2(0, 480);
             Kit.Set(gm, "levelText", level);
+            // 重新开始: ButtonRestart loads the scene anew, back to the start panel
+            var restart = Kit.Button("restartButton", game.transform, "重新开始");
+            ((RectTransform)restart.transform).anchoredPosition = new Vector2(800, 480);
+            restart.onClick.AddListener(restart.gameObject.AddComponent<ButtonRestart>().restartCurrentScene);
 
             var area = (RectTransform)Kit.Go("starArea", game.transform).transform;
             area.sizeDelta = new Vector2(1600, 800);
