@@ -98,6 +98,14 @@ namespace Host
                         else output.WriteLine($"[{Time.time,8:F2}] input: {a.Args[0]} is no input field");
                         break;
                     }
+                case "pick":
+                    {
+                        var go = Find(a.Args[0]); if (go == null) return;
+                        var dropdown = go.GetComponent<TMPro.TMP_Dropdown>();
+                        if (dropdown != null) dropdown.value = int.Parse(a.Args[1]);
+                        else output.WriteLine($"[{Time.time,8:F2}] input: {a.Args[0]} is no dropdown");
+                        break;
+                    }
                 case "screen": Screen(output); break;
                 default: a.Run?.Invoke(a); break;
             }

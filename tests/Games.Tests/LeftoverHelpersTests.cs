@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>The small helpers that nothing calls, each in the scene of a game it fits.</summary>
+/// <summary>The small helpers that nothing calls, each in the scene of a game it fits (TextMesh Pro's dropdown example in its own).</summary>
 public class LeftoverHelpersTests
 {
     [Fact]
@@ -33,5 +33,14 @@ public class LeftoverHelpersTests
         Assert.Contains("Canvas/startPanel", screens[2]);
         Assert.Contains("levelText: 第1关", screens[3]);
         Assert.Equal(2, output.Split("== scene xxsj").Length - 1);
+    }
+
+    [Fact]
+    public void DropdownSampleAsksForAChoiceUntilThePlaceholderDropdownHasOneThenShowsBoth()
+    {
+        var screens = HostRun.Run("DropdownSample", 3.5f, "0.5 click Button", "1 screen", "1.5 pick dropdownWithPlaceholder 2",
+            "2 pick dropdownWithoutPlaceholder 1", "2.5 click Button", "3 screen").Split("== screen");
+        Assert.Contains("Canvas/Text: Error: Please make a selection", screens[1]);
+        Assert.Contains("Canvas/Text: Selected values:\\n1 - 2", screens[2]);
     }
 }
