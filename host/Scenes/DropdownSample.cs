@@ -15,13 +15,13 @@ namespace Host.Scenes
             var text = Kit.Add<TextMeshProUGUI>("Text", canvas);
             ((RectTransform)text.transform).anchoredPosition = new Vector2(0, -200);
             Kit.Set(sample, "text", text);
-            foreach (var (field, x) in new[] { ("dropdownWithoutPlaceholder", -300f), ("dropdownWithPlaceholder", 300f) })
+            // the second one's placeholder (value -1) stands until an option is picked
+            foreach (var (field, x, value) in new[] { ("dropdownWithoutPlaceholder", -300f, 0), ("dropdownWithPlaceholder", 300f, -1) })
             {
                 var dropdown = Kit.Add<TMP_Dropdown>(field, canvas);
                 ((RectTransform)dropdown.transform).anchoredPosition = new Vector2(x, 200);
                 foreach (var option in new[] { "Option A", "Option B", "Option C" }) dropdown.options.Add(new TMP_Dropdown.OptionData(option));
-                // the placeholder stands until an option is picked
-                if (field == "dropdownWithPlaceholder") dropdown.value = -1;
+                dropdown.value = value;
                 Kit.Set(sample, field, dropdown);
             }
             Kit.Button("Button", canvas, "Submit").onClick.AddListener(sample.OnButtonClick);
