@@ -87,7 +87,7 @@ public class TrGameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// 登录成功：进入主界面，初始化面板设置与成长数据，通知用户数据就绪
+    /// 登录成功：进入主界面，初始化面板设置与成长数据，上传待同步的训练记录，通知用户数据就绪
     /// </summary>
     public void OnLoginSuccess()
     {
@@ -102,6 +102,10 @@ public class TrGameManager : MonoBehaviour
         if (TrGrowthManager.Instance != null)
         {
             TrGrowthManager.Instance.OnUserLogin();
+        }
+        if (TrTrainingManager.Instance != null)
+        {
+            TrTrainingManager.Instance.SyncPendingRecords();
         }
 
         OnUserDataInitialized?.Invoke();

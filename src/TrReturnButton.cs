@@ -815,8 +815,8 @@ public class TrReturnButton : MonoBehaviour
             if (TrPanelTrainingManager.Instance != null)
             {
                 // The session starts on the panel manager even outside a game scene. The panel
-                // manager's EndPanelTraining is called only from PauseCountdown, and only after
-                // the countdown has started.
+                // manager's EndPanelTraining is called from PauseCountdown while the countdown runs,
+                // or from OnCountdownFinished when it runs out.
                 remainingSeconds = TrPanelTrainingManager.Instance.GetRemainingSeconds(currentPanelKey);
                 
                 // 开始记录训练
@@ -923,8 +923,9 @@ public class TrReturnButton : MonoBehaviour
         // 如果是跳过计时的场景，直接返回
         if (skipCountdownForScene) return;
         
-        // When the countdown is not running, this returns before EndPanelTraining. A panel session
-        // started without a countdown is not ended here.
+        // When the countdown is not running, this returns before EndPanelTraining. A countdown that
+        // ran out has ended its session in OnCountdownFinished; one started without a countdown is
+        // not ended here.
         if (!isCountdownActive) return;
         
         isCountdownActive = false;
@@ -997,6 +998,12 @@ public class TrReturnButton : MonoBehaviour
         
         // 保存最终状态
         SaveRemainingTime();
+        
+        // 结束记录训练：PauseCountdown 在倒计时结束后不再结束它
+        if (TrPanelTrainingManager.Instance != null)
+        {
+            TrPanelTrainingManager.Instance.EndPanelTraining();
+        }
         
         // 显示时间到提示
         ShowTimeUpMessage();

@@ -676,7 +676,8 @@ public class TrTrainingManager : MonoBehaviour
     // 同步本地和服务器数据
     public void SyncPendingRecords()
     {
-        if (!TrAPIConfig.CheckConnection()) return;
+        // 未登录时记录留在队列中，登录后（TrGameManager.OnLoginSuccess）再上传
+        if (!TrAPIConfig.CheckConnection() || TrUserManager.Instance?.CurrentUser == null) return;
 
         var pendingSyncs = TrOfflineManager.Instance.GetPendingSyncs("training");
         foreach (var sync in pendingSyncs)

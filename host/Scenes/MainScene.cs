@@ -88,8 +88,10 @@ namespace Host.Scenes
             Kit.Set(growth, "characterImage", Kit.Add<Image>("CharacterImage", main.transform));
             Kit.Set(growth, "characterSprites", Enumerable.Range(1, 10).Select(level => Sprite.Blank("Level" + level)).ToArray());
             Kit.Add<TrProject.Managers.TrUpdateManager>("TrUpdateManager");
-            var update = Kit.Add<TrProject.UI.TrUpdateUIController>("TrUpdateUIController", main.transform);
-            var updatePanel = Kit.Panel("updatePanel", main.transform);
+            // the update UI on a canvas of its own, active from the start, so that a check made while the login shows is seen
+            var updateCanvas = Kit.Canvas("UpdateCanvas");
+            var update = Kit.Add<TrProject.UI.TrUpdateUIController>("TrUpdateUIController", updateCanvas.transform);
+            var updatePanel = Kit.Panel("updatePanel", updateCanvas.transform);
             Kit.Set(update, "updatePanel", updatePanel);
             foreach (var text in new[] { "versionText", "updateContentText", "fileSizeText", "progressText", "speedText" })
                 Kit.Set(update, text, Kit.Add<Text>(text, updatePanel.transform));

@@ -14,13 +14,13 @@ public class TrainingSessionTests
     static readonly string[] PlayAMinute = { "1 click startTrainingButton", "1.5 click naoshijueButton", "2 click yuzhoudazhanButton",
         "4 screen", "64 click TrReturnButton", "64.5 screen", "65 click confirmButton", "68 screen" };
 
-    static string Play((UserData user, string cookie) signedIn, float seconds, List<Actions.Action> more = null)
+    static string Play((UserData user, string cookie) signedIn, float seconds, List<Actions.Action> more = null, string data = null)
     {
         var (user, cookie) = signedIn;
         var actions = Actions.Parse(PlayAMinute);
         if (more != null) actions.AddRange(more);
         var output = new StringWriter();
-        new Player(output) { RealTime = true }.Run("MainScene", seconds, actions, HostRun.NewDataDir(), () => TrUserManager.Instance.SetUser(user, cookie));
+        new Player(output) { RealTime = true }.Run("MainScene", seconds, actions, data ?? HostRun.NewDataDir(), () => TrUserManager.Instance.SetUser(user, cookie));
         return output.ToString();
     }
 
@@ -53,5 +53,32 @@ public class TrainingSessionTests
         });
         Assert.Equal(1, server.Server.TrainingMinutes(7, "yuzhoudazhan", Today));
         Assert.DoesNotContain("yuzhoudazhan", PlayerPrefs.GetString("PendingSyncData"));
+    }
+
+    [Fact]
+    public void AGameThatRunsThePanelOutEndsItsSessionOnceAndSendsItsMinute()
+    {
+        using var server = new TrServerRun();
+        server.Server.SetPanel(7, "naoshijue", 1);
+        var output = Play(server.SignedIn(), 69);
+        Assert.Contains("Canvas/countdownText: 时间已用完", output.Split("== screen")[2]);
+        Assert.Single(output.Split('\n'), l => l.Contains("结束面板训练: naoshijue"));
+        var panel = server.PanelSetting(7, "naoshijue");
+        Assert.Equal((1, 0), (panel.UsedMinutes, panel.RemainingMinutes));
+    }
+
+    [Fact]
+    public void ARecordQueuedWhenTheAppClosedWaitsForTheNextSignInAndIsThenSent()
+    {
+        using var server = new TrServerRun();
+        var signedIn = server.SignedIn();
+        server.Server.Stop();
+        var data = HostRun.NewDataDir();
+        Play(signedIn, 70, data: data);
+        server.Server.Start();
+        var output = HostRun.RunIn(data, null, "MainScene", 3,
+            "0.5 type accountInput 13911112222", "0.6 type passwordInput pw7", "0.7 click agreementToggle", "1 click loginButton");
+        Assert.DoesNotContain("Exception", output);
+        Assert.Equal(1, server.Server.TrainingMinutes(7, "yuzhoudazhan", Today));
     }
 }
