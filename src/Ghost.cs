@@ -46,8 +46,8 @@ public class Ghost : MonoBehaviour
         // 清除之前的幽灵方块
         Clear();
         
-        // 没有可跟踪的方块或方块已锁定时不显示
-        if (trackingPiece == null || trackingPiece.IsLocked || board == null)
+        // 没有可跟踪的方块、方块尚未生成（cells 为空）或方块已锁定时不显示
+        if (trackingPiece == null || trackingPiece.cells == null || trackingPiece.IsLocked || board == null)
         {
             return;
         }

@@ -33,6 +33,7 @@ public class ElsTests
         var lines = new List<string>(OneLine()) { "27.3 screen", "27.3 key DownArrow 40", "70 screen", "70.5 click restartButton" };
         var output = HostRun.Run("els", 71, lines.ToArray());
         var screens = output.Split("== screen");
+        Assert.DoesNotContain("Exception", output);
         Assert.Contains("scoreText: 分数: 100", screens[1]);
         Assert.Contains("gameOverPanel/finalScoreText: 最终得分: 100", screens[2]);
         Assert.Equal(100, PlayerPrefs.GetInt("HighScore"));
