@@ -1,5 +1,5 @@
 // Scene "Sk" (Sk*): red and blue figures that part and merge about the centre, seen through two layer cameras and a
-// blend shown full screen; three patterns. Layers and shader are engine art and stay blank.
+// blend shown full screen; three patterns. The shader is engine art and stays blank.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -51,6 +51,7 @@ namespace Host.Scenes
             blender.redCamera = Kit.Add<Camera>("RedCamera");
             blender.blueCamera = Kit.Add<Camera>("BlueCamera");
             blender.blendResultImage = blend;
+            blender.redAnimal = red; blender.blueAnimal = blue;
             Kit.LeaveEmpty(blender, "blendMaterial", "redTexture", "blueTexture", "resultTexture");
             var controller = Kit.Add<SkAnimalController>("AnimalController");
             controller.redAnimal = red;

@@ -18,6 +18,7 @@ public class SkTests
         Assert.Equal(1f, animals.redAnimal.transform.position.x, 1);
         Assert.Equal(-1f, animals.blueAnimal.transform.position.x, 1);
         Assert.False(animals.IsOverlapping());
+        Assert.Equal((8, 9, 1 << 8, 1 << 9, false), (animals.redAnimal.layer, animals.blueAnimal.layer, animals.colorBlender.redCamera.cullingMask, animals.colorBlender.blueCamera.cullingMask, output.Contains("Error:")));
 
         output = HostRun.Run("Sk", 4, "0.5 click startButton", "1 click backButton", "1.5 screen", "2 click startButton", "2.5 screen",
             "3 click TrReturnButton", "3.5 click confirmButton");
