@@ -64,6 +64,7 @@ public class TcGameManager : MonoBehaviour
         {
             uiManager.ShowStartPanel();
             uiManager.UpdateScore(currentScore);
+            uiManager.UpdateDifficulty(currentDifficulty);
         }
         
         if (audioManager != null)
@@ -112,10 +113,12 @@ public class TcGameManager : MonoBehaviour
     public void AddScore()
     {
         currentScore++;
+        CheckDifficultyIncrease();
         
         if (uiManager != null)
         {
             uiManager.UpdateScore(currentScore);
+            uiManager.UpdateDifficulty(currentDifficulty);
         }
         
         if (audioManager != null)
@@ -123,7 +126,6 @@ public class TcGameManager : MonoBehaviour
             audioManager.PlayScoreSound();
         }
         
-        CheckDifficultyIncrease();
         UpdateLauncherSpeed();
     }
     
@@ -204,6 +206,7 @@ public class TcGameManager : MonoBehaviour
         if (uiManager != null)
         {
             uiManager.UpdateScore(currentScore);
+            uiManager.UpdateDifficulty(currentDifficulty);
         }
         
         SpawnObstacle();
