@@ -196,6 +196,7 @@ public class XxGameManager : MonoBehaviour
     {
         CleanupGameObjects();
         Debug.Log("退出小蝌蚪场景");
+        SceneManager.LoadScene("MainScene");
     }
     
     public void ShowStartPanel()
