@@ -432,7 +432,8 @@ public class qpdIconSpawner : MonoBehaviour
             CompactRowsAfterClear(clearedRowY);
         }
         
-        CheckAndSpawnIfNeeded();
+        // Waits for the compaction to settle, so MoveAllRowsUp lifts the rows from their new places.
+        Invoke(nameof(CheckAndSpawnIfNeeded), moveDuration);
     }
     
     private void CheckAndSpawnIfNeeded()
@@ -443,8 +444,9 @@ public class qpdIconSpawner : MonoBehaviour
         if (iconRows.Count < minRowCount)
         {
             Debug.Log($"[补充生成] 当前行数={iconRows.Count} < 最小值={minRowCount},立即生成新行");
+            MoveAllRowsUp();
             SpawnRow();
-            CheckGameOver();
+            Invoke(nameof(CheckGameOver), moveDuration);
         }
     }
     

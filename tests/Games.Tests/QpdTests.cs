@@ -1,10 +1,11 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class QpdTests
 {
     [Fact]
-    public void ALinedUpRowScoresAHundredAndTheRowAtTheTopEndsTheGameAtOnceThenItRestarts()
+    public void ALinedUpRowScoresAHundredTheRowAtTheTopEndsTheGameAtOnceThenItRestartsAndARefillRowTakesItsOwnPlace()
     {
         // the first row's odd icon turned into line; then a lined-up icon of the next row turned away
         var output = HostRun.Run("qpd", 24, "0.5 click StartGameButton", "1 click Level1Button", "2 mouse 465 340", "3.5 mouse 685 340", "4 screen", "22 screen");
@@ -15,5 +16,10 @@ public class QpdTests
         Assert.Contains("gameOverPanel/GameOverText: 游戏结束", screens[1]);
         Assert.Contains("ScoreText: 0", screens[2]);
         Assert.DoesNotContain("gameOverPanel", screens[2]);
+
+        // the third row cleared above the bottom one at 12.5 s: the refill lifts the rows, each row of ten at a height of its own
+        HostRun.Run("qpd", 14, "0.5 click StartGameButton", "1 click Level1Button", "2 mouse 465 340", "3.5 mouse 685 340", "12 mouse 1125 490", "12.5 mouse 1125 490");
+        Assert.Equal(new[] { (-200f, 10), (-50f, 10), (100f, 10) }, Object.FindObjectsOfType<RectTransform>().Where(r => r.name == "IconParent(Clone)")
+            .GroupBy(r => Mathf.Round(r.anchoredPosition.y)).Select(g => (g.Key, g.Count())).OrderBy(g => g.Key));
     }
 }
