@@ -38,7 +38,7 @@ namespace Host.Scenes
             foreach (var (name, y) in new[] { ("ColumnTop", 4.5f), ("ColumnBottom", -4.5f) })
                 Kit.Go(name, column.transform, typeof(SpriteRenderer), typeof(BoxCollider2D)).transform.localPosition = new Vector3(0, y);
             foreach (var c in column.GetComponentsInChildren<BoxCollider2D>(true)) if (!c.isTrigger) c.size = new Vector2(1f, 6f);
-            Kit.Add<ColumnPool>("ColumnPool").columnPrefab = column;
+            Kit.Add<ColumnPool>("ColumnPool", gc.transform).columnPrefab = column;   // under GameControl, which broadcasts OnGameRestart to its children
 
             // two ground pieces that leapfrog as they scroll
             for (int i = 0; i < 2; i++)

@@ -18,5 +18,9 @@ public class DormetoTests
         Assert.Contains("HighScoreText: High Score: 1", end);
         Assert.DoesNotContain("GameOverText", end);
         Assert.Equal(1, PlayerPrefs.GetInt("点击屏幕重新开始"));
+        // two more flaps: the bird dies at the second column; after the restart button the new bird passes a column again
+        var again = HostRun.Run("dormeto", 19.5f, Flaps(new[] { "9.4", "10.2", "12.5" }.Concat(Enumerable.Range(0, 9).Select(i => $"{12.6 + 0.8 * i:0.0}"))
+            .Select(t => t + " mouse 960 540").Append("12 click RestartButton").ToArray()));
+        Assert.Contains("ScoreText: 得分: 1", again.Substring(again.LastIndexOf("== screen")));
     }
 }
