@@ -12,8 +12,14 @@ namespace Host.Scenes
             Kit.MainCamera();
             var canvas = Kit.Canvas().transform;
             var ui = Kit.Add<YzUIManager>("UIManager", canvas);
-            foreach (var panel in new[] { "selectPanel", "startPanel", "gamePanel", "gameOverPanel" })
-                Kit.Set(ui, panel, Kit.Panel(panel, canvas));
+            var panels = new[] { "selectPanel", "startPanel", "gamePanel", "gameOverPanel" };
+            foreach (var panel in panels) Kit.Set(ui, panel, Kit.Panel(panel, canvas));
+            Transform In(int panel) => ((GameObject)Kit.Get(ui, panels[panel])).transform;
+            foreach (var (button, panel, label) in new[] { ("leftEyeButton", 0, "左眼"), ("rightEyeButton", 0, "右眼"), ("startGameButton", 1, "开始游戏"),
+                ("leftMoveButton", 2, "←"), ("rightMoveButton", 2, "→"), ("restartButton", 3, "重新开始"), ("backToMenuButton", 3, "返回主菜单") })
+                Kit.Set(ui, button, Kit.Button(button, In(panel), label));
+            foreach (var (text, panel) in new[] { ("currentScoreText", 2), ("finalScoreText", 3), ("highScoreText", 3) })
+                Kit.Set(ui, text, Kit.Add<TMPro.TextMeshProUGUI>(text, In(panel)));
 
             var gm = Kit.Add<YzGameManager>("GameManager");
             Kit.Set(gm, "enemyPrefabs", new[] { Ship("Enemy", typeof(YzEnemyController)), Ship("Enemy2", typeof(YzEnemyController)) });

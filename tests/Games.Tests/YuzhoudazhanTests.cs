@@ -7,11 +7,12 @@ public class YuzhoudazhanTests
     [Fact]
     public void TheShipScoresDiesAndKeepsItsBest()
     {
-        var output = HostRun.Run("yuzhoudazhan", 40, "0.5 click leftEyeButton", "1 click startGameButton");
+        var output = HostRun.Run("yuzhoudazhan", 31, "0.5 click leftEyeButton", "1 click startGameButton", "30 screen", "30.5 click restartButton");
         var score = int.Parse(Regex.Match(output, @"finalScoreText: 本次分数: (\d+)").Groups[1].Value);
         Assert.True(score > 0);
         Assert.Contains("highScoreText: 最高分数: " + score, output);
         Assert.Contains("Canvas/gameOverPanel", output);
         Assert.Equal(score, PlayerPrefs.GetInt("YZ_HighScore"));
+        Assert.DoesNotContain("ScoreText: 本次分数", output.Substring(output.LastIndexOf("== screen")));   // the next game shows none of the last one's
     }
 }
