@@ -21,8 +21,15 @@ namespace Host
             if (name != "MainScene")
             {
                 var back = Kit.Button("TrReturnButton", Kit.UiRoot(), "返回");
-                back.gameObject.AddComponent<TrReturnButton>();
+                var tr = back.gameObject.AddComponent<TrReturnButton>();
                 ((UnityEngine.RectTransform)back.transform).anchoredPosition = new UnityEngine.Vector2(-860, 490);
+                Kit.Set(tr, "countdownText", Kit.Add<UnityEngine.UI.Text>("countdownText", back.transform));
+                // the exit confirm as one dialog: its message and buttons hide with it
+                var dialog = Kit.Panel("exitConfirmPanel", Kit.UiRoot()).transform;
+                Kit.Set(tr, "exitConfirmPanel", dialog.gameObject);
+                Kit.Set(tr, "confirmMessageText", Kit.Add<UnityEngine.UI.Text>("confirmMessageText", dialog));
+                Kit.Set(tr, "confirmButton", Kit.Button("confirmButton", dialog, "确定"));
+                Kit.Set(tr, "cancelButton", Kit.Button("cancelButton", dialog, "取消"));
             }
             Kit.FillAll();
             return true;

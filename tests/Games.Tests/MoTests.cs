@@ -18,6 +18,7 @@ public class MoTests
         Assert.Equal(new[] { "200", "300", "0", "200" }, Regex.Matches(output, @"scoreText: 分数: (\d+)").Select(m => m.Groups[1].Value));
         Assert.Contains("Canvas/startPanel\n", s[3]);
         Assert.DoesNotContain("Canvas/gamePanel\n", s[3]);
+        Assert.DoesNotContain("confirmMessageText", s[4]);   // the return's confirm, cancelled, is gone with its panel
         Assert.Contains("== scene MainScene", output);
     }
 

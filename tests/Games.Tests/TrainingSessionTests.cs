@@ -32,7 +32,7 @@ public class TrainingSessionTests
         var shown = output.Split("== screen");
         Assert.Single(output.Split('\n'), l => l.Contains("准备训练信息: yuzhoudazhan"));
         Assert.Contains("== scene yuzhoudazhan", output);
-        Assert.Contains("Canvas/countdownText: 29:5", shown[1]);
+        Assert.Contains("Canvas/TrReturnButton/countdownText: 29:5", shown[1]);
         Assert.Contains("confirmMessageText: 您已训练 1分", shown[2]);
         Assert.Contains("MainCanvas/NaoshijuePanel\n", shown[3]);
         Assert.Equal(1, server.Server.TrainingMinutes(7, "yuzhoudazhan", Today));
