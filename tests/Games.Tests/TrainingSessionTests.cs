@@ -61,7 +61,7 @@ public class TrainingSessionTests
         using var server = new TrServerRun();
         server.Server.SetPanel(7, "naoshijue", 1);
         var output = Play(server.SignedIn(), 69);
-        Assert.Contains("Canvas/countdownText: 时间已用完", output.Split("== screen")[2]);
+        Assert.Contains("Canvas/TrReturnButton/countdownText: 时间已用完", output.Split("== screen")[2]);
         Assert.Single(output.Split('\n'), l => l.Contains("结束面板训练: naoshijue"));
         var panel = server.PanelSetting(7, "naoshijue");
         Assert.Equal((1, 0), (panel.UsedMinutes, panel.RemainingMinutes));
