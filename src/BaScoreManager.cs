@@ -50,10 +50,10 @@ public class BaScoreManager : MonoBehaviour
         DontDestroyOnLoad(gameObject);
 
         // 加载玩家数据
-        LoadPlayerData();
-        // Loading runs before the defaults are added, so on a fresh list the loop finds zero
-        // entries and saved flags are not applied to the defaults.
+        // Defaults are added before loading so saved flags are applied to them.
         SetupDefaultAchievements();
+        LoadPlayerData();
+        CheckPreviousAchievements();
 
         // 添加场景卸载监听
         SceneManager.sceneUnloaded += OnSceneUnloaded;
