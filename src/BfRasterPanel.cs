@@ -39,7 +39,10 @@ public class BfRasterPanel : MonoBehaviour
         InitializeRasterPanel();
 
         // 自动开始独立旋转模式
-        StartIndependentRotation();
+        if (autoStart)
+        {
+            StartIndependentRotation();
+        }
     }
 
     /// <summary>
@@ -50,7 +53,10 @@ public class BfRasterPanel : MonoBehaviour
         Debug.Log("=== BfRasterPanel OnEnable 被调用 ===");
 
         // 当面板被重新激活时，重新启动独立旋转
-        StartIndependentRotation();
+        if (autoStart || isPlaying)
+        {
+            StartIndependentRotation();
+        }
     }
 
     /// <summary>
