@@ -194,8 +194,12 @@ public class BfSelectPanel : MonoBehaviour
     /// </summary>
     private System.Collections.IEnumerator SelectVideoFile()
     {
-        // Every platform goes through the Windows dialog here. The Android picker path is reached
-        // only through OnPermissionResult.
+        // Android opens the native picker here. Other platforms go through the Windows dialog.
+        if (Application.platform == RuntimePlatform.Android)
+        {
+            SelectVideoFileAndroid();
+            yield break;
+        }
         yield return StartCoroutine(SelectVideoFileWindows());
     }
     
