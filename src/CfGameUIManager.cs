@@ -169,6 +169,9 @@ public class CfGameUIManager : MonoBehaviour
     /// </summary>
     public void ReturnToStartMenu()
     {
+        // 恢复时间
+        Time.timeScale = 1f;
+
         // 停止水果生成
         if (fruitSpawner != null)
         {
