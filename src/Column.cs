@@ -6,6 +6,18 @@ using UnityEngine;
 public class Column : MonoBehaviour
 {
     private bool hasScored = false;
+    private float lastX;
+    
+    void Update()
+    {
+        // A column moved back to the right has been reused by the pool.
+        float x = transform.position.x;
+        if (x > lastX)
+        {
+            hasScored = false;
+        }
+        lastX = x;
+    }
     
     void OnTriggerEnter2D(Collider2D other)
     {
@@ -29,6 +41,7 @@ public class Column : MonoBehaviour
     {
         // Reset on enable so a column reused after deactivation can score again.
         hasScored = false;
+        lastX = transform.position.x;
     }
     
     void OnGameRestart()
