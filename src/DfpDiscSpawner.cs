@@ -35,6 +35,7 @@ public class DfpDiscSpawner : MonoBehaviour
     private bool isSpawning = false;
     private bool canStartNextRound = false;
     private Coroutine spawnCoroutine;
+    private Coroutine countdownCoroutine;
     private DfpUIManager uiManager;
     
     private void Start()
@@ -66,6 +67,12 @@ public class DfpDiscSpawner : MonoBehaviour
             StopCoroutine(spawnCoroutine);
             spawnCoroutine = null;
         }
+        // The countdown runs as a coroutine of its own, so it is stopped too.
+        if (countdownCoroutine != null)
+        {
+            StopCoroutine(countdownCoroutine);
+            countdownCoroutine = null;
+        }
         
         // 隐藏倒计时UI
         if (uiManager != null)
@@ -79,7 +86,8 @@ public class DfpDiscSpawner : MonoBehaviour
         while (isSpawning)
         {
             // 显示倒计时
-            yield return StartCoroutine(CountdownRoutine());
+            countdownCoroutine = StartCoroutine(CountdownRoutine());
+            yield return countdownCoroutine;
             
             if (isSpawning)
             {
