@@ -37,6 +37,7 @@ public class DuGameManager : MonoBehaviour
     
     private AudioSource audioSource;
     private bool isInitialized;
+    private bool spawningStoppedByPause;
 
     void Awake()
     {
@@ -135,6 +136,15 @@ public class DuGameManager : MonoBehaviour
             gamePanel != null && gamePanel.activeInHierarchy)
         {
             DuFruitSpawner.Instance.StopSpawning();
+            spawningStoppedByPause = true;
+        }
+        else if (!pauseStatus && spawningStoppedByPause)
+        {
+            spawningStoppedByPause = false;
+            if (DuFruitSpawner.Instance != null && gamePanel != null && gamePanel.activeInHierarchy)
+            {
+                DuFruitSpawner.Instance.StartSpawning();
+            }
         }
     }
     
@@ -143,8 +153,12 @@ public class DuGameManager : MonoBehaviour
         // 应用失去焦点时暂停游戏
         if (!hasFocus)
         {
-            // Losing focus is handled like a pause, so it also ends the current run.
+            // Losing focus is handled like a pause, so spawning stops until focus returns.
             OnApplicationPause(true);
+        }
+        else
+        {
+            OnApplicationPause(false);
         }
     }
 

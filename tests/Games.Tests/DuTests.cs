@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class DuTests
@@ -14,5 +15,18 @@ public class DuTests
         Assert.Contains("gamePanel/comboText: ×1", screens[3]);
         Assert.Contains("Canvas/selectPanel", screens[4]);
         Assert.DoesNotContain("Fruit(Clone)", screens[4]);
+    }
+
+    [Fact]
+    public void LosingFocusStopsTheFruitAndComingBackDropsFruitAgain()
+    {
+        HostRun.Run("Du", 2, "0.5 click leftEyeButton", "1 click startButton");
+        Runtime.ApplicationFocus(false);
+        for (int i = 0; i < 30; i++) Runtime.Frame(1 / 60f);
+        Assert.Empty(Object.FindObjectsOfType<DuFruitController>());
+
+        Runtime.ApplicationFocus(true);
+        for (int i = 0; i < 180; i++) Runtime.Frame(1 / 60f);
+        Assert.NotEmpty(Object.FindObjectsOfType<DuFruitController>());
     }
 }
