@@ -337,7 +337,10 @@ public class DxAudioManager : MonoBehaviour
             }
             else if (!mute && !isMusicPaused && !musicAudioSource.isPlaying)
             {
-                musicAudioSource.UnPause();
+                if (musicAudioSource.time > 0f)
+                    musicAudioSource.UnPause();
+                else if (musicAudioSource.clip != null)
+                    musicAudioSource.Play();
             }
         }
     }
