@@ -129,7 +129,8 @@ public class DxUIManager : MonoBehaviour
                 float scaleY = Mathf.Max(1f, minTouchSize / sizeDelta.y);
                 float scale = Mathf.Min(scaleX, scaleY);
 
-                rect.sizeDelta = sizeDelta * scale;
+                if (!float.IsInfinity(scale))
+                    rect.sizeDelta = sizeDelta * scale;
             }
         }
 
