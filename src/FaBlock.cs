@@ -285,8 +285,8 @@ public class FaBlock : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler
                 }
             }
             // 使用一个足够小的检查半径，避免误判侧面相邻的积木
-            checkRadius = Mathf.Max(checkRadius, 50f);
-            yCheckRadius = Mathf.Max(yCheckRadius, 50f);
+            checkRadius = spriteRenderer != null ? checkRadius : Mathf.Max(checkRadius, 50f);
+            yCheckRadius = spriteRenderer != null ? yCheckRadius : Mathf.Max(yCheckRadius, 50f);
             
             // Only the next row is examined; rows further down do not cover this tile.
             foreach (Transform sibling in lowerRow)
