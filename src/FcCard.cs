@@ -273,7 +273,7 @@ public class FcCard : MonoBehaviour, IPointerClickHandler, UnityEngine.EventSyst
             else
             {
                 // 在接近中点时切换面
-                if (progress >= 0.5f && progress <= 0.52f) // 在0.5附近切换面
+                if (frontImage.gameObject.activeSelf != toFront) // 在0.5附近切换面
                 {
                     frontImage.gameObject.SetActive(toFront);
                     backImage.gameObject.SetActive(!toFront);

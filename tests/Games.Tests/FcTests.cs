@@ -27,4 +27,16 @@ public class FcTests
 
         Assert.Contains("== scene MainScene", HostRun.Run("Fc", 1.5f, "0.5 click TrReturnButton", "1 click confirmButton"));
     }
+
+    [Fact]
+    public void ATurningCardShowsItsFaceOnTheSecondHalfOfTheTurnAtAnyFrameRate()
+    {
+        // the turn takes 0.3 s; at 25 frames a second the fifth frame is past its middle (0.59) and skips 0.50-0.52
+        HostRun.Run("Fc", 0.5f);
+        var card = GameObject.Find("Card0").GetComponent<FcCard>();
+        card.FlipCard(true);
+        for (int i = 0; i < 5; i++) Runtime.Frame(0.04f);
+        Assert.True(card.transform.Find("Front").gameObject.activeSelf);
+        Assert.False(card.transform.Find("Back").gameObject.activeSelf);
+    }
 }
