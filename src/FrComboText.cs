@@ -127,7 +127,7 @@ public class FrComboText : MonoBehaviour
         DOTween.Kill(transform);
         
         // 创建动画序列
-        Sequence animationSequence = DOTween.Sequence();
+        Sequence animationSequence = DOTween.Sequence().SetTarget(transform);
         
         // 缩放动画：先放大后缩小
         animationSequence.Append(transform.DOScale(originalScale * 1.5f, 0.2f).SetEase(Ease.OutBack));
@@ -160,7 +160,7 @@ public class FrComboText : MonoBehaviour
         DOTween.Kill(transform);
         
         // 简单的缩放消失动画
-        Sequence simpleSequence = DOTween.Sequence();
+        Sequence simpleSequence = DOTween.Sequence().SetTarget(transform);
         
         // 放大一下
         simpleSequence.Append(transform.DOScale(originalScale * 1.3f, 0.15f).SetEase(Ease.OutQuad));
