@@ -782,14 +782,14 @@ public class FrGameManager : MonoBehaviour
         yield return new WaitForSeconds(0.1f);
 
         // Caps the cascade checks at eight rounds. Each successful CheckForMatches removes fruit
-        // and schedules another fall pass of its own.
+        // and schedules another fall pass of its own, which then carries the turn on from there.
         int maxChecks = BOARD_SIZE;
         int checkCount = 0;
         while (checkCount < maxChecks && CheckForMatches())
         {
             checkCount++;
             Debug.Log($"FrGameManager: 第{checkCount}轮连续匹配");
-            yield return new WaitForSeconds(0.2f);
+            yield break;
         }
 
         // A turn only reaches this coroutine after at least one clear, and comboCount holds the
