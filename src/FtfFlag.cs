@@ -24,6 +24,8 @@ public class FtfFlag : MonoBehaviour, IPointerClickHandler, IPointerDownHandler,
 	private Coroutine animationCoroutine;
 	private Vector3 originalScale;
 	private bool isPressed = false;
+	private bool isFlashing = false;
+	private Color flashBaseColor;
 
 	// 初始化
 	private void Awake()
@@ -192,7 +194,12 @@ public class FtfFlag : MonoBehaviour, IPointerClickHandler, IPointerDownHandler,
 	{
 		if (flagImage == null) yield break;
 		
-		Color originalColor = flagImage.color;
+		if (!isFlashing)
+		{
+			flashBaseColor = flagImage.color;
+			isFlashing = true;
+		}
+		Color originalColor = flashBaseColor;
 		Color redColor = new Color(1f, 0.4f, 0.4f, originalColor.a); // 红色错误指示
 		float flashDuration = 0.15f; // 缩短闪烁时间
 		float elapsed = 0f;
@@ -208,6 +215,7 @@ public class FtfFlag : MonoBehaviour, IPointerClickHandler, IPointerDownHandler,
 		}
 		
 		flagImage.color = originalColor;
+		isFlashing = false;
 		animationCoroutine = null;
 	}
 	
@@ -237,6 +245,7 @@ public class FtfFlag : MonoBehaviour, IPointerClickHandler, IPointerDownHandler,
 			flagImage.color = Color.white;
 		}
 		
+		isFlashing = false;
 		isPressed = false;
 	}
 	

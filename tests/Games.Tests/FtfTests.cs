@@ -24,4 +24,12 @@ public class FtfTests
 
         Assert.Contains("== scene MainScene", HostRun.Run("Ftf", 1.5f, "0.5 click TrReturnButton", "1 click confirmButton"));
     }
+
+    [Fact]
+    public void AWrongFlagTappedAgainMidFlashEndsWhiteNotRed()
+    {
+        HostRun.Run("Ftf", 1.5f, "1 click Flag_3", "1.05 click Flag_3");
+        var flag = GameObject.Find("Flag_3").GetComponent<UnityEngine.UI.Image>();
+        Assert.Equal(Color.white, flag.color);
+    }
 }
