@@ -42,6 +42,9 @@ public class GameControl : MonoBehaviour
     private CanvasScaler canvasScaler;            // Canvas缩放器
     private RectTransform canvasRect;             // Canvas矩形变换
     private float originalAspectRatio;            // 原始宽高比
+    private Vector2 scoreOriginalPosition;        // 分数文本初始位置
+    private Vector2 highScoreOriginalPosition;    // 最高分文本初始位置
+    private bool uiPositionsCaptured = false;     // 是否已记录初始位置
     
     //Awake is called before all of the Start functions.
     void Awake()
@@ -149,6 +152,13 @@ public class GameControl : MonoBehaviour
         // score texts are moved.
         float aspectRatioDifference = screenRatio / originalAspectRatio;
         
+        if (!uiPositionsCaptured)
+        {
+            if (scoreText != null) scoreOriginalPosition = scoreText.rectTransform.anchoredPosition;
+            if (highScoreText != null) highScoreOriginalPosition = highScoreText.rectTransform.anchoredPosition;
+            uiPositionsCaptured = true;
+        }
+        
         // 动态调整分数文本位置，确保在竖屏模式下不会被遮挡
         if (aspectRatioDifference > 1.2f)
         {
@@ -158,7 +168,7 @@ public class GameControl : MonoBehaviour
                 RectTransform scoreRect = scoreText.GetComponent<RectTransform>();
                 if (scoreRect != null)
                 {
-                    Vector2 position = scoreRect.anchoredPosition;
+                    Vector2 position = scoreOriginalPosition;
                     // 向左稍微偏移，确保在竖屏模式下不会被完全遮挡
                     scoreRect.anchoredPosition = new Vector2(position.x * 0.8f, position.y);
                 }
@@ -170,7 +180,7 @@ public class GameControl : MonoBehaviour
                 RectTransform highScoreRect = highScoreText.GetComponent<RectTransform>();
                 if (highScoreRect != null)
                 {
-                    Vector2 position = highScoreRect.anchoredPosition;
+                    Vector2 position = highScoreOriginalPosition;
                     // 向左稍微偏移，确保在竖屏模式下不会被完全遮挡
                     highScoreRect.anchoredPosition = new Vector2(position.x * 0.8f, position.y);
                 }
