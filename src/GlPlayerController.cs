@@ -48,6 +48,7 @@ public class GlPlayerController : MonoBehaviour
     
     // 闪烁特效相关
     private Coroutine flashCoroutine;           // 闪烁协程引用
+    private Color flashOriginalColor;           // 闪烁前的原始颜色
 
     /// <summary>
     /// 初始化组件
@@ -406,9 +407,13 @@ public class GlPlayerController : MonoBehaviour
                 // 添加闪烁动画（黄色闪烁）
                 if (flashCoroutine != null)
                 {
-                    // A running flash is stopped first. Otherwise it would save yellow as the
-                    // original colour and leave the car yellow.
+                    // A running flash is stopped and its saved colour put back first. Otherwise
+                    // the new flash would save yellow as the original colour and leave the car yellow.
                     StopCoroutine(flashCoroutine);
+                    if (spriteRenderer != null)
+                    {
+                        spriteRenderer.color = flashOriginalColor;
+                    }
                 }
                 flashCoroutine = StartCoroutine(FlashSprite());
             }
@@ -428,7 +433,8 @@ public class GlPlayerController : MonoBehaviour
         if (spriteRenderer != null)
         {
             // 保存原始颜色
-            Color originalColor = spriteRenderer.color;
+            flashOriginalColor = spriteRenderer.color;
+            Color originalColor = flashOriginalColor;
             
             // 设置闪烁颜色（黄色）
             spriteRenderer.color = Color.yellow;
