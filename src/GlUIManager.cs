@@ -25,6 +25,7 @@ public class GlUIManager : MonoBehaviour
     [SerializeField] private Button rightButton;
     
     private Coroutine pulseCoroutine;
+    private Vector3 achievementBaseScale = Vector3.one;
     
     // 屏幕自适应设置
     private CanvasScaler canvasScaler;
@@ -301,6 +302,7 @@ public class GlUIManager : MonoBehaviour
                 // Stopping the running pulse first leaves a single animation when a new message
                 // arrives mid-pulse.
                 StopCoroutine(pulseCoroutine);
+                achievementText.transform.localScale = achievementBaseScale;
             }
             
             achievementText.text = message;
@@ -326,9 +328,10 @@ public class GlUIManager : MonoBehaviour
             yield break;
             
         float startTime = Time.time;
-        // Taken as the scale at start; when an earlier pulse is stopped mid-way, its enlarged
-        // scale becomes the new base.
-        Vector3 originalScale = achievementText.transform.localScale;
+        // Taken as the scale at start; an earlier pulse stopped mid-way has already been reset
+        // to this base.
+        achievementBaseScale = achievementText.transform.localScale;
+        Vector3 originalScale = achievementBaseScale;
         
         while (Time.time - startTime < achievementShowDuration)
         {
@@ -364,6 +367,11 @@ public class GlUIManager : MonoBehaviour
         {
             GlGameManager.Instance.StartGame();
         }
+    }
+    
+    private void OnEnable()
+    {
+        SetupButtonListeners();
     }
     
     private void OnDisable()
