@@ -327,9 +327,8 @@ public class GoBoard : MonoBehaviour
         }
 
         GameObject piece = GetPieceFromPool(piecePrefab);
-        // The position is set after parenting, in AnimatePiecePlacement, and it is a world
-        // position. This means the stone lands on the grid only while the board's transform adds
-        // no offset.
+        // The position is set after parenting, in AnimatePiecePlacement, and it is a local
+        // position. This means the stone follows the board's transform like the grid lines do.
         piece.transform.SetParent(transform);
         
         // 使用协程实现落子动画效果
@@ -349,7 +348,7 @@ public class GoBoard : MonoBehaviour
     {
         // 初始位置：稍微高于目标位置
         Vector3 startPosition = targetPosition + new Vector3(0, 0.3f, 0);
-        piece.transform.position = startPosition;
+        piece.transform.localPosition = startPosition;
         
         // 动画参数
         float duration = 0.15f;
@@ -362,7 +361,7 @@ public class GoBoard : MonoBehaviour
             t = t * t * (3f - 2f * t);
             
             // 更新位置
-            piece.transform.position = Vector3.Lerp(startPosition, targetPosition, t);
+            piece.transform.localPosition = Vector3.Lerp(startPosition, targetPosition, t);
             
             // 更新时间
             elapsed += Time.deltaTime;
@@ -370,7 +369,7 @@ public class GoBoard : MonoBehaviour
         }
         
         // 确保最终位置正确
-        piece.transform.position = targetPosition;
+        piece.transform.localPosition = targetPosition;
     }
 
     /// <summary>
