@@ -141,6 +141,7 @@ public class GoSoundManager : MonoBehaviour
     }
     
     private float lastSoundTime = 0f;
+    private AudioClip lastSoundClip = null;
     private const float soundCooldown = 0.05f; // 音效冷却时间，防止音效重叠
 
     /// <summary>
@@ -152,7 +153,7 @@ public class GoSoundManager : MonoBehaviour
             return;
             
         // 检查冷却时间，防止音效重叠
-        if (Time.time - lastSoundTime < soundCooldown)
+        if (clip == lastSoundClip && Time.time - lastSoundTime < soundCooldown)
             return;
         
         AudioSource audioSource = GetAvailableAudioSource();
@@ -165,6 +166,7 @@ public class GoSoundManager : MonoBehaviour
             audioSource.PlayOneShot(clip);
             
             lastSoundTime = Time.time;
+            lastSoundClip = clip;
         }
     }
     

@@ -28,5 +28,8 @@ public class GoTests
         Assert.Equal(GoGameManager.GameState.Playing, gm.CurrentGameState);
         Assert.Equal(2, gm.CurrentLevel);
         Assert.Equal((GoGameManager.Player)0, gm.GetPieceAt(6, 6));
+        // the AI's winning stone and the lose sound come in one frame: both are played
+        var sound = GoSoundManager.Instance;
+        Assert.Contains(sound.GetComponents<UnityEngine.AudioSource>(), a => a.lastOneShot == sound.loseSound);
     }
 }
