@@ -61,10 +61,10 @@ public class GuomaluGameManager : MonoBehaviour
         isGameStarted = false;
         canPlayerMove = false;
         
-        // 直接重置玩家位置，不等待场景加载完成
+        // 等待一帧，待玩家记录起始位置后再重置玩家位置
         if (playerController != null)
         {
-            playerController.ResetPosition();
+            StartCoroutine(ResetPlayerAfterFrame());
         }
         
         if (trafficLight != null)
@@ -242,6 +242,15 @@ public class GuomaluGameManager : MonoBehaviour
         
         // 重新开始游戏
         StartGame();
+    }
+    
+    private IEnumerator ResetPlayerAfterFrame()
+    {
+        yield return null;
+        if (playerController != null)
+        {
+            playerController.ResetPosition();
+        }
     }
     
     private void OnDestroy()
