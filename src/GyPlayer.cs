@@ -371,6 +371,7 @@ public class GyPlayer : MonoBehaviour
         if (shieldEffect != null)
         {
             GameObject effect = Instantiate(shieldEffect, transform.position, Quaternion.identity);
+            effect.SetActive(true);
             Destroy(effect, 2f);
         }
         
@@ -388,6 +389,7 @@ public class GyPlayer : MonoBehaviour
         if (shieldEffect != null)
         {
             GameObject effect = Instantiate(shieldEffect, transform.position, Quaternion.identity);
+            effect.SetActive(true);
             Destroy(effect, 1f);
         }
         
@@ -421,9 +423,12 @@ public class GyPlayer : MonoBehaviour
     {
         if (shieldEffect != null)
         {
-            // shieldEffect is also used as a prefab for Instantiate; this toggles the referenced
-            // object itself every frame.
-            shieldEffect.SetActive(shieldCount > 0);
+            // shieldEffect is also used as a prefab for Instantiate; only a scene object is
+            // toggled here, never a prefab asset.
+            if (shieldEffect.scene.IsValid())
+            {
+                shieldEffect.SetActive(shieldCount > 0);
+            }
         }
     }
     
