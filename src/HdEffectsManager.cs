@@ -52,6 +52,7 @@ public class HdEffectsManager : MonoBehaviour
     // 缓存摄像机震动相关的变量
     private Vector3 originalCameraPosition;
     private Vector3 shakeOffset;
+    private int activeShakes = 0;
 
     void Awake()
     {
@@ -188,9 +189,13 @@ public class HdEffectsManager : MonoBehaviour
     // 摄像机震动协程
     private IEnumerator ShakeCameraCoroutine(float duration, float magnitude)
     {
-        // The rest position is taken at every shake start. If a shake starts while another is
-        // running, it records the shaken position, and the camera can end up offset.
-        originalCameraPosition = mainCamera.transform.position;
+        // The rest position is taken only when no other shake is running, so overlapping
+        // shakes all return to the same rest position.
+        if (activeShakes == 0)
+        {
+            originalCameraPosition = mainCamera.transform.position;
+        }
+        activeShakes++;
         float elapsed = 0f;
         
         while (elapsed < duration)
@@ -206,7 +211,8 @@ public class HdEffectsManager : MonoBehaviour
             yield return null;
         }
         
-        // Restores the position captured at the start of this shake only.
+        // Restores the shared rest position.
+        activeShakes--;
         mainCamera.transform.position = originalCameraPosition;
     }
 
