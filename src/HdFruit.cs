@@ -171,6 +171,12 @@ public class HdFruit : MonoBehaviour
         }
     }
 
+    // 持续接触时重新检查合成
+    void OnCollisionStay2D(Collision2D collision)
+    {
+        OnCollisionEnter2D(collision);
+    }
+
     // 检查是否是有效的合成目标
     private bool IsValidMergeTarget(HdFruit otherFruit)
     {
