@@ -80,7 +80,15 @@ public class IxroDorManager : MonoBehaviour
         ForceRefreshComponents();
         
         // 初始化为开始状态
-        ChangeState(GameState.Start);
+        if (currentState == GameState.Start)
+        {
+            EnterNewState();
+            OnStateChanged?.Invoke(currentState);
+        }
+        else
+        {
+            ChangeState(GameState.Start);
+        }
         
         Debug.Log("游戏初始化完成，进入开始状态");
     }
@@ -132,7 +140,7 @@ public class IxroDorManager : MonoBehaviour
         }
         
         // 清理静态事件
-        OnStateChanged = null;
+        if (Instance == null) OnStateChanged = null;
         Debug.Log("✅ 静态事件已清理");
     }
 
@@ -213,10 +221,10 @@ public class IxroDorManager : MonoBehaviour
         }
         
         // 清除可能的无效引用
-        uiController = null;
-        ballMovement = null;
-        timerSystem = null;
-        audioManager = null;
+        if (uiController == null) uiController = null;
+        if (ballMovement == null) ballMovement = null;
+        if (timerSystem == null) timerSystem = null;
+        if (audioManager == null) audioManager = null;
         
         // 重新查找所有组件
         InitializeComponents();
