@@ -148,6 +148,10 @@ public class JiAudioManager : MonoBehaviour
             else
             {
                 ResumeBackgroundMusic();
+                if (!audioSource.isPlaying)
+                {
+                    PlayBackgroundMusic();
+                }
             }
         }
     }
