@@ -419,12 +419,20 @@ public class JpGameManager : MonoBehaviour
         }
         
         // 恢复游戏状态
-        if (basketController != null) basketController.ResetPosition();
-        isGameRunning = true;
-        if (appleSpawner != null) appleSpawner.StartSpawning();
+        if (basketController != null)
+        {
+            basketController.ResetPosition();
+            // ResetPosition frees the basket; a pause or the menu that came mid-animation keeps it still.
+            if (currentState != GameState.Playing) basketController.EnableMovement(false);
+        }
+        if (currentState == GameState.Playing)
+        {
+            isGameRunning = true;
+            if (appleSpawner != null) appleSpawner.StartSpawning();
+        }
         
         // 恢复控制按钮
-        SetControlButtonsActive(true);
+        if (currentState != GameState.StartMenu) SetControlButtonsActive(true);
     }
     
     /// <summary>
