@@ -155,7 +155,7 @@ public class JsAudioManager : MonoBehaviour
             wasPlayingBeforePause = true;
             musicSource.Pause();
         }
-        else
+        else if (musicSource == null)
         {
             wasPlayingBeforePause = false;
         }
@@ -168,6 +168,7 @@ public class JsAudioManager : MonoBehaviour
         {
             musicSource.UnPause();
         }
+        wasPlayingBeforePause = false;
     }
     
     // 场景加载时清理音频

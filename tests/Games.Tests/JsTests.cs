@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class JsTests
@@ -22,5 +23,18 @@ public class JsTests
         Assert.Contains("mainMenuPanel/startGameButton", screens[6]);
         Assert.Contains("distanceText: 4m", screens[7]);
         Assert.Contains("== scene MainScene", output);
+    }
+
+    [Fact]
+    public void TheMusicPlaysAgainWhenTheAppComesBackFromTheBackground()
+    {
+        HostRun.Run("jisuxiaoqiu", 1, "0.5 click startGameButton");
+        var music = JsAudioManager.Instance.musicSource;
+        Assert.True(music.isPlaying);
+        // going to the background raises both focus lost and pause, coming back both focus and resume
+        Runtime.ApplicationFocus(false);
+        Assert.False(music.isPlaying);
+        Runtime.ApplicationFocus(true);
+        Assert.True(music.isPlaying);
     }
 }
