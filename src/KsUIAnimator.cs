@@ -23,6 +23,14 @@ public class KsUIAnimator : MonoBehaviour
     // 对象池 - 用于重复使用的脉冲效果组件
     private List<KsPulseEffect> pulseEffectPool = new List<KsPulseEffect>();
     
+    // 正在运行的动画及其原始状态
+    private Dictionary<Transform, Coroutine> buttonClickRoutines = new Dictionary<Transform, Coroutine>();
+    private Dictionary<Transform, Vector3> buttonOriginalScales = new Dictionary<Transform, Vector3>();
+    private Dictionary<GameObject, Coroutine> fadeRoutines = new Dictionary<GameObject, Coroutine>();
+    private Dictionary<Image, Coroutine> iconSwitchRoutines = new Dictionary<Image, Coroutine>();
+    private Dictionary<Image, Color> iconOriginalColors = new Dictionary<Image, Color>();
+    private Dictionary<Image, Vector3> iconOriginalScales = new Dictionary<Image, Vector3>();
+    
     private void Awake()
     {
         // 设置单例
@@ -84,7 +92,17 @@ public class KsUIAnimator : MonoBehaviour
         
         // A listener is added on every call, so calling this twice for the same button plays the
         // animation twice per click.
-        button.onClick.AddListener(() => StartCoroutine(AnimateButtonClick(button.transform)));
+        button.onClick.AddListener(() => PlayButtonClick(button.transform));
+    }
+    
+    private void PlayButtonClick(Transform buttonTransform)
+    {
+        Coroutine running;
+        if (buttonClickRoutines.TryGetValue(buttonTransform, out running) && running != null)
+        {
+            StopCoroutine(running);
+        }
+        buttonClickRoutines[buttonTransform] = StartCoroutine(AnimateButtonClick(buttonTransform));
     }
     
     /// <summary>
@@ -94,8 +112,13 @@ public class KsUIAnimator : MonoBehaviour
     {
         if (buttonTransform == null) yield break;
         
-        Vector3 originalScale = buttonTransform.localScale;
-        // The target is relative to the current scale. A button at scale 1 with buttonClickScale
+        Vector3 originalScale;
+        if (!buttonOriginalScales.TryGetValue(buttonTransform, out originalScale))
+        {
+            originalScale = buttonTransform.localScale;
+            buttonOriginalScales[buttonTransform] = originalScale;
+        }
+        // The target is relative to the resting scale. A button at scale 1 with buttonClickScale
         // 0.9 shrinks to 0.9 and comes back.
         Vector3 targetScale = originalScale * buttonClickScale;
         
@@ -124,6 +147,7 @@ public class KsUIAnimator : MonoBehaviour
         }
         
         buttonTransform.localScale = originalScale;
+        buttonOriginalScales.Remove(buttonTransform);
     }
     
     /// <summary>
@@ -139,7 +163,8 @@ public class KsUIAnimator : MonoBehaviour
         // full opacity left from before.
         canvasGroup.alpha = initialAlpha;
         
-        StartCoroutine(FadeCanvasGroup(canvasGroup, initialAlpha, 1f, fadeInDuration));
+        StopRunningFade(target);
+        fadeRoutines[target] = StartCoroutine(FadeCanvasGroup(canvasGroup, initialAlpha, 1f, fadeInDuration));
     }
     
     /// <summary>
@@ -152,7 +177,17 @@ public class KsUIAnimator : MonoBehaviour
         CanvasGroup canvasGroup = GetOrAddCanvasGroup(target);
         // The fade starts from the current alpha, so it runs smoothly even if a fade-in is still
         // in progress.
-        StartCoroutine(FadeCanvasGroupAndDeactivate(canvasGroup, canvasGroup.alpha, 0f, fadeOutDuration, target));
+        StopRunningFade(target);
+        fadeRoutines[target] = StartCoroutine(FadeCanvasGroupAndDeactivate(canvasGroup, canvasGroup.alpha, 0f, fadeOutDuration, target));
+    }
+    
+    private void StopRunningFade(GameObject target)
+    {
+        Coroutine running;
+        if (fadeRoutines.TryGetValue(target, out running) && running != null)
+        {
+            StopCoroutine(running);
+        }
     }
     
     /// <summary>
@@ -194,7 +229,7 @@ public class KsUIAnimator : MonoBehaviour
     {
         // Waits until the fade finishes before deactivating. The target is checked again because
         // it may be destroyed during the wait.
-        yield return StartCoroutine(FadeCanvasGroup(canvasGroup, from, to, duration));
+        yield return FadeCanvasGroup(canvasGroup, from, to, duration);
         if (target != null)
         {
             target.SetActive(false);
@@ -207,7 +242,12 @@ public class KsUIAnimator : MonoBehaviour
     public void SwitchIconWithAnimation(Image image, Sprite newSprite)
     {
         if (image == null || newSprite == null) return;
-        StartCoroutine(AnimateIconSwitch(image, newSprite));
+        Coroutine running;
+        if (iconSwitchRoutines.TryGetValue(image, out running) && running != null)
+        {
+            StopCoroutine(running);
+        }
+        iconSwitchRoutines[image] = StartCoroutine(AnimateIconSwitch(image, newSprite));
     }
     
     /// <summary>
@@ -217,8 +257,19 @@ public class KsUIAnimator : MonoBehaviour
     {
         if (image == null || newSprite == null) yield break;
         
-        Color originalColor = image.color;
-        Vector3 originalScale = image.transform.localScale;
+        Color originalColor;
+        Vector3 originalScale;
+        if (!iconOriginalColors.TryGetValue(image, out originalColor))
+        {
+            originalColor = image.color;
+            originalScale = image.transform.localScale;
+            iconOriginalColors[image] = originalColor;
+            iconOriginalScales[image] = originalScale;
+        }
+        else
+        {
+            originalScale = iconOriginalScales[image];
+        }
         Vector3 targetScale = originalScale * 0.8f;
         
         // 淡出和缩小
@@ -258,6 +309,8 @@ public class KsUIAnimator : MonoBehaviour
         // The saved color and scale are restored exactly, since the last frame of each loop stops
         // short of t = 1.
         image.transform.localScale = originalScale;
+        iconOriginalColors.Remove(image);
+        iconOriginalScales.Remove(image);
     }
     
     /// <summary>
@@ -349,7 +402,7 @@ public class KsUIAnimator : MonoBehaviour
         if (pulseEffect != null)
         {
             pulseEffectPool.Add(pulseEffect);
-            Destroy(pulseEffect);
+            DestroyImmediate(pulseEffect);
         }
     }
 }
