@@ -186,7 +186,7 @@ public class LiGridManager : MonoBehaviour
         if (grid != null)
         {
             // Old nodes go back to the pool before a fresh array is allocated. The loops in
-            // ClearGrid use the current rows and columns, so change those only after clearing.
+            // ClearGrid use the old array's own dimensions, so rows and columns may change first.
             ClearGrid();
         }
 
@@ -288,9 +288,9 @@ public class LiGridManager : MonoBehaviour
     {
         if (grid == null) return;
 
-        for (int i = 0; i < rows; i++)
+        for (int i = 0; i < grid.GetLength(0); i++)
         {
-            for (int j = 0; j < columns; j++)
+            for (int j = 0; j < grid.GetLength(1); j++)
             {
                 if (grid[i, j] != null && grid[i, j].gameObject != null)
                 {
@@ -337,6 +337,7 @@ public class LiGridManager : MonoBehaviour
         }
 
         // Returns null if the grid has not been built.
+        if (grid == null) return null;
         return grid[row, column];
     }
 
