@@ -447,6 +447,7 @@ public class LlkGameManager : MonoBehaviour
         if (remainingCards <= 0)
         {
             // 当卡牌数量减为0时，直接进入下一关
+            isGameActive = false;
             StartCoroutine(LevelComplete());
         }
     }

@@ -24,4 +24,17 @@ public class LlkTests
         Assert.Equal(8, cards.Length);
         Assert.All(cards, c => Assert.False(c.isMatched || c.isSelected));
     }
+
+    [Fact]
+    public void ALevelClearedInItsLastSecondsGoesOnToTheNextLevelWithoutAGameOver()
+    {
+        // level 1 cleared with about 1.5 s left: the win delay of 2.5 s must not run the timer out
+        var output = HostRun.Run("Llk", 183, "0.5 click startButton", "177.5 mouse 560 860", "177.7 mouse 1200 860",
+            "177.9 mouse 720 860", "178.1 mouse 1040 860", "178.3 mouse 880 860", "178.5 mouse 1360 860", "180.8 screen", "182.5 screen");
+        var screens = output.Split("== screen");
+        Assert.Contains("Canvas/levelWinPanel", screens[1]);
+        Assert.DoesNotContain("游戏失败", screens[1]);
+        Assert.Contains("levelText: 关卡: 2", screens[2]);
+        Assert.DoesNotContain("gameOverPanel", screens[2]);
+    }
 }
