@@ -205,9 +205,8 @@ public class LsSubmarineSpawner : MonoBehaviour
         // 确保潜艇在可见区域内
         float minY = cameraPos.y - cameraHeight / 2f + cameraHeight * 0.2f; // 离屏幕底部20%的位置
         // For example, with orthographicSize 5 at y=0 the height is 10, minY is -5+2=-3 and maxY
-        // is -3, so every spawn lands at y=-3; larger cameras give a band only if 0.2·h-h/2 stays
-        // below -0.3·h.
-        float maxY = cameraPos.y - cameraHeight * 0.3f; // 离相机位置下30%的位置，确保在可见区域内
+        // is -1.5, so spawns land between y=-3 and y=-1.5.
+        float maxY = cameraPos.y - cameraHeight / 2f * 0.3f; // 离相机位置下30%的位置，确保在可见区域内
         float y = UnityEngine.Random.Range(minY, maxY);
         
         return new Vector3(x, y, 0);

@@ -10,16 +10,25 @@ public class LsTests
     [Fact]
     public void ChargesScoreByKindMissilesTakeHeartsToTheEndAndARestartRefillsTheBombs()
     {
-        var output = HostRun.Run("Ls", 14.5f, "0.5 click startButton", "4.4 click fireButton", "11 key RightArrow 0.84",
-            "11 click fireButton", "11.1 click fireButton", "11.2 click fireButton", "11.3 click fireButton", "11.4 click fireButton",
-            "11.5 click fireButton", "12 screen", "13 screen", "13.5 click restartButton", "14 click fireButton");
+        // a 300 and then a 100 submarine met under the ship; the ship steps right into a missile that takes its last heart
+        var output = HostRun.Run("Ls", 13, "0.5 click startButton", "4.5 click fireButton", "5.33 click fireButton",
+            "10 key RightArrow 0.2", "10.3 screen", "11.5 screen", "12 click restartButton", "12.5 click fireButton");
         var screens = output.Split("== screen");
-        Assert.Contains("Canvas/gamePanel/scoreText: 800", screens[1]);
+        Assert.Contains("Canvas/gamePanel/scoreText: 400", screens[1]);
         Assert.Equal(1, Count(screens[1], "Canvas/livesContainer/Heart(Clone)"));
         Assert.Contains("Canvas/gameOverPanel", screens[2]);
         Assert.Contains("Canvas/gamePanel/scoreText: 0", screens[3]);
         Assert.Equal(3, Count(screens[3], "Canvas/livesContainer/Heart(Clone)"));
         Assert.Equal(4, Object.FindObjectOfType<LsPlayer>().GetCurrentBombCount());
         Assert.Equal(4, Count(screens[3], "Canvas/bombsContainer/BombIcon(Clone)"));
+    }
+
+    [Fact]
+    public void SubmarinesComeAtDifferentDepths()
+    {
+        HostRun.Run("Ls", 6, "0.5 click startButton");
+        var depths = Object.FindObjectsOfType<LsSubmarine>().Select(s => s.transform.position.y).Distinct().ToArray();
+        Assert.True(depths.Length > 1);
+        Assert.All(depths, y => Assert.InRange(y, -3f, -1.5f));
     }
 }
