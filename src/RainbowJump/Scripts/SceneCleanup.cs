@@ -106,12 +106,12 @@ namespace RainbowJump.Scripts
             var audioSources = FindObjectsOfType<AudioSource>();
             foreach (var audio in audioSources)
             {
-                if (audio != null)
+                if (audio != null && !audio.playOnAwake)
                 {
                     audio.Stop();
-                    // The clip is cleared on every active source, including ones just loaded with
-                    // an Inspector clip. Code that uses PlayOneShot or assigns its clip before
-                    // playing is unaffected.
+                    // The clip is cleared on every active source that does not play on awake, so
+                    // sources started by the loaded scene keep playing. Code that uses PlayOneShot or
+                    // assigns its clip before playing is unaffected.
                     audio.clip = null;
                 }
             }
