@@ -142,7 +142,7 @@ public class ScrollingObject : MonoBehaviour
             if (transform.position.y < 0f)
             {
                 Vector3 newPosition = new Vector3(
-                    initialPosition.x,
+                    transform.position.x,
                     initialPosition.y * heightRatio * positionAdjustFactor,
                     initialPosition.z
                 );
