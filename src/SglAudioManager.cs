@@ -543,7 +543,10 @@ public class SglAudioManager : MonoBehaviour
     {
         // Settings are saved before cleanup, so the last values persist even without a setter
         // call.
-        SaveAudioSettings();
+        if (Instance == this)
+        {
+            SaveAudioSettings();
+        }
         CleanupAudio();
     }
 }

@@ -30,8 +30,8 @@ public class SoundManager : MonoBehaviour
         }
         else if (instance != this)
         {
-            // The duplicate still reaches OnDestroy, which saves settings but leaves the live
-            // instance in place.
+            // The duplicate still reaches OnDestroy, which neither saves settings nor clears the
+            // live instance.
             Destroy(gameObject);
         }
     }
@@ -285,11 +285,10 @@ public class SoundManager : MonoBehaviour
     // 游戏退出时保存设置
     private void OnDestroy()
     {
-        SaveSoundSettings();
-        
         // 重置静态引用
         if (instance == this)
         {
+            SaveSoundSettings();
             instance = null;
         }
     }
