@@ -37,6 +37,15 @@ public class SglUIManager : MonoBehaviour
     // 当前活动面板
     private GameObject currentPanel;
 
+    // 正在播放的连击动画及其原始缩放
+    private Coroutine comboAnimation;
+    private Vector3 comboBaseScale;
+
+    // 正在播放的分数弹出动画及其原始文本与颜色
+    private Coroutine scorePopupRoutine;
+    private string scorePopupBaseText;
+    private Color scorePopupBaseColor;
+
     #region 初始化
 
     /// <summary>
@@ -110,7 +119,15 @@ public class SglUIManager : MonoBehaviour
         {
             // "N0" formats with the current culture's group separator, e.g. 12345 shows as
             // "12,345", and drops the "分数: " prefix set at start.
-            scoreText.text = score.ToString("N0"); // 添加千位分隔符
+            string formatted = score.ToString("N0"); // 添加千位分隔符
+            if (scorePopupRoutine != null)
+            {
+                scorePopupBaseText = formatted;
+            }
+            else
+            {
+                scoreText.text = formatted;
+            }
         }
     }
     
@@ -139,7 +156,12 @@ public class SglUIManager : MonoBehaviour
             }
             
             // 简化动画，避免复杂计算
-            StartCoroutine(ComboTextAnimation());
+            if (comboAnimation != null)
+            {
+                StopCoroutine(comboAnimation);
+                comboText.transform.localScale = comboBaseScale;
+            }
+            comboAnimation = StartCoroutine(ComboTextAnimation());
         }
     }
     
@@ -156,8 +178,9 @@ public class SglUIManager : MonoBehaviour
         
         // 保存原始缩放值
         Vector3 originalScale = comboText.transform.localScale;
-        // The scale is read at start, so a call made mid-animation takes the already enlarged
-        // scale as its base.
+        comboBaseScale = originalScale;
+        // The scale is read at start; a running animation is stopped and its scale restored
+        // before a new one begins.
         Vector3 targetScale = originalScale * 1.3f;
         
         // 放大动画
@@ -200,6 +223,7 @@ public class SglUIManager : MonoBehaviour
         
         // 清空连击文本
         comboText.text = "";
+        comboAnimation = null;
     }
     
     /// <summary>
@@ -209,7 +233,14 @@ public class SglUIManager : MonoBehaviour
     /// <param name="position">显示位置</param>
     public void ShowScorePopup(int score, Vector3 position)
     {
-        StartCoroutine(ScorePopupAnimation(score, position));
+        if (scorePopupRoutine != null && scoreText != null)
+        {
+            StopCoroutine(scorePopupRoutine);
+            scoreText.text = scorePopupBaseText;
+            scoreText.color = scorePopupBaseColor;
+            scorePopupRoutine = null;
+        }
+        scorePopupRoutine = StartCoroutine(ScorePopupAnimation(score, position));
     }
     
     /// <summary>
@@ -226,8 +257,8 @@ public class SglUIManager : MonoBehaviour
         }
         
         // 保存原始文本
-        string originalText = scoreText.text;
-        Color originalColor = scoreText.color;
+        scorePopupBaseText = scoreText.text;
+        scorePopupBaseColor = scoreText.color;
         
         // 设置为高亮显示
         scoreText.text = "+" + score.ToString();
@@ -237,8 +268,9 @@ public class SglUIManager : MonoBehaviour
         yield return new WaitForSeconds(0.3f);
         
         // 恢复原始文本
-        scoreText.text = originalText;
-        scoreText.color = originalColor;
+        scoreText.text = scorePopupBaseText;
+        scoreText.color = scorePopupBaseColor;
+        scorePopupRoutine = null;
     }
     #endregion
     #region 按钮事件处理
@@ -523,6 +555,8 @@ public class SglUIManager : MonoBehaviour
     {
         // 停止所有协程
         StopAllCoroutines();
+        comboAnimation = null;
+        scorePopupRoutine = null;
         
         // 清除按钮事件
         if (startGameButton != null)

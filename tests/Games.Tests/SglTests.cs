@@ -43,4 +43,21 @@ public class SglTests
         Assert.Equal(9, Object.FindObjectOfType<SglGridManager>().GetFruitCount());
         Assert.Equal(SglGameManager.GameState.Playing, SglGameManager.Instance.currentGameState);
     }
+
+    [Fact]
+    public void ARestartWhileTheLastScorePopupShowsStartsAt0()
+    {
+        // the last match's "+100" popup is still up when the restart comes
+        void Small(Scene s, LoadSceneMode m)
+        {
+            var gm = Object.FindObjectOfType<SglGameManager>();
+            if (gm == null) return;
+            gm.gridWidth = gm.gridHeight = 3;
+            gm.fruitTypes = 1;
+            Object.FindObjectOfType<SglGridManager>().refillFruitCount = 0;
+        }
+        var output = HostRun.RunIn(HostRun.NewDataDir(), () => SceneManager.sceneLoaded += Small, "Sgl", 6, "0.5 click startGameButton",
+            "1.5 drag Fruit_0_0 1090 410", "3 drag Fruit_0_0 1090 410", "4.5 drag Fruit_0_0 1090 410", "5.25 click restartButton", "5.9 screen");
+        Assert.Contains("scoreText: 0", output.Split("== screen")[1]);
+    }
 }
