@@ -177,7 +177,7 @@ public class SkAnimalPatternManager : MonoBehaviour
         }
         
         // 预压缩所有纹理（根据设置）
-        if (preloadTextures && enableTextureCompression)
+        if (enableTextureCompression)
         {
             CompressAllTextures();
         }
