@@ -123,6 +123,7 @@ public class SkUIManager : MonoBehaviour
         
         // 初始化UI缓存
         InitializeCache();
+        UpdateAllCachedTexts();
         
         isInitialized = true;
         Debug.Log("SkUIManager: 初始化完成");
