@@ -315,6 +315,11 @@ public class SnSnake : MonoBehaviour
 
         direction = Vector2.right;
         moveTimer = 0f;
+        if (isSpeedBoosted)
+        {
+            StopAllCoroutines();
+            moveInterval *= 2f;
+        }
         isSpeedBoosted = false;
         isDragging = false;
         joystickInput = Vector2.zero;
