@@ -23,6 +23,9 @@ public class TcUIManager : MonoBehaviour
     public string scoreFormat = "分数: {0}";
     public string difficultyFormat = "难度: {0}";
     
+    private Coroutine scoreAnimationCoroutine;
+    private Vector3 scoreBaseScale;
+    
     private void Awake()
     {
         if (TcGameManager.Instance != null)
@@ -122,7 +125,16 @@ public class TcUIManager : MonoBehaviour
     {
         if (scoreText != null)
         {
-            StartCoroutine(ScoreScaleAnimation());
+            if (scoreAnimationCoroutine != null)
+            {
+                StopCoroutine(scoreAnimationCoroutine);
+                scoreText.transform.localScale = scoreBaseScale;
+            }
+            else
+            {
+                scoreBaseScale = scoreText.transform.localScale;
+            }
+            scoreAnimationCoroutine = StartCoroutine(ScoreScaleAnimation());
         }
     }
     
@@ -156,6 +168,7 @@ public class TcUIManager : MonoBehaviour
         
         // Snaps to the exact starting scale after the shrink loop finishes.
         scoreText.transform.localScale = originalScale;
+        scoreAnimationCoroutine = null;
     }
     
     public void ShowTemporaryMessage(string message, float duration = 2f)
