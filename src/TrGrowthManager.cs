@@ -583,6 +583,7 @@ public class TrGrowthManager : MonoBehaviour
     public void SyncPendingExperience()
     {
         if (TrOfflineManager.Instance == null) return;
+        if (TrUserManager.Instance?.CurrentUser == null) return;
         List<PendingSync> pendingSyncs = TrOfflineManager.Instance.GetPendingSyncs("growth");
         if (pendingSyncs == null || pendingSyncs.Count == 0) return;
 
@@ -906,6 +907,17 @@ public class TrGrowthManager : MonoBehaviour
                 GrowthResponse response = JsonUtility.FromJson<GrowthResponse>(responseText);
                 if (response.success)
                 {
+                    // 本地存在未同步且比服务器更新的经验值时，保留本地数据并上传
+                    List<PendingSync> pendingGrowth = TrOfflineManager.Instance?.GetPendingSyncs("growth");
+                    if (pendingGrowth != null && pendingGrowth.Count > 0 && LoadLocalExperience()
+                        && currentExp > response.data.experience)
+                    {
+                        UpdateUI();
+                        SyncPendingExperience();
+                        callback?.Invoke(true);
+                        yield break;
+                    }
+
                     // 更新当前成长数据
                     currentExp = response.data.experience;
                     currentLevel = CalculateLevel(currentExp);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Host;
+using TrProject.Config;
 using UnityEngine;
 using Xunit;
 
@@ -38,5 +39,20 @@ public class GrowthTests
         var data = HostRun.NewDataDir();
         Assert.Contains("LevelText: 等级 2", HostRun.RunIn(data, () => TrUserManager.Instance.SetUser(grown, grownCookie), "MainScene", 1, "0.5 screen"));
         Assert.Contains("LevelText: 等级 1", HostRun.RunIn(data, () => TrUserManager.Instance.SetUser(fresh, freshCookie), "MainScene", 1, "0.5 screen"));
+    }
+
+    [Fact]
+    public void ExperienceGainedOfflineOutlivesTheNextLoginOnline()
+    {
+        using var server = new TrServerRun();
+        var (user, cookie) = server.SignedIn();
+        var data = HostRun.NewDataDir();
+        string online = TrAPIConfig.BaseUrl;
+        HostRun.RunIn(data, () => { TrAPIConfig.BaseUrl = "http://127.0.0.1:9/"; TrUserManager.Instance.SetUser(user, cookie); }, "MainScene", 8,
+            "1 click startTrainingButton", "1.5 click naoshijueButton", "2 click yuzhoudazhanButton", "3 click TrReturnButton", "3.5 click confirmButton");
+        TrAPIConfig.BaseUrl = online;
+        HostRun.RunIn(data, null, "MainScene", 3,
+            "0.5 type accountInput 13911112222", "0.6 type passwordInput pw7", "0.7 click agreementToggle", "1 click loginButton");
+        Assert.Equal(10, server.GrowthExperience(user, cookie));    // the offline login reward reaches the server
     }
 }
