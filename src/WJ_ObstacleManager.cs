@@ -258,11 +258,14 @@ public class WJ_ObstacleManager : MonoBehaviour
             // 强制回收一个活跃的障碍物
             if (activeObstacles.Count > 0)
             {
-                GameObject oldestObstacle = activeObstacles[0];
-                ReturnObstacleToPool(oldestObstacle);
-                // The recycled object goes into the queue named after its own prefab, which may
-                // differ from the one requested here.
-                return GetObstacleFromPool(prefab); // 递归调用，获取刚回收的对象
+                GameObject oldestObstacle = activeObstacles.Find(o => o != null && o.name.Replace("(Clone)", "") == prefab.name);
+                // Only an object of the requested prefab is recycled, so it lands in the queue read
+                // by the recursive call.
+                if (oldestObstacle != null)
+                {
+                    ReturnObstacleToPool(oldestObstacle);
+                    return GetObstacleFromPool(prefab); // 递归调用，获取刚回收的对象
+                }
             }
         }
 
@@ -560,6 +563,7 @@ public class WJ_ObstacleManager : MonoBehaviour
         // here does not change the list.
         foreach (Transform child in moduleTransform)
         {
+            if (!child.gameObject.activeSelf) continue;
             if (child.CompareTag("zhangai"))
             {
                 ReturnObstacleToPool(child.gameObject);
