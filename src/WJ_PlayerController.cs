@@ -152,7 +152,7 @@ public class WJ_PlayerController : MonoBehaviour
         Vector3 movement = moveDirection * Time.deltaTime;
 
         // 应用移动
-        transform.Translate(movement, Space.World);
+        controller.Move(movement);
 
         // 确保玩家不会穿透地面
         Vector3 position = transform.position;
