@@ -27,6 +27,7 @@ public class XqAIPlayer : MonoBehaviour
     private const string AI_DIFFICULTY_KEY = "AIDifficulty";
     
     [SerializeField] private bool isEnabled = true;
+    private int thinkRequest = 0;
     
     public XqPieceColor AIColor => aiColor;
     public bool IsEnabled { get => isEnabled; set => isEnabled = value; }
@@ -68,8 +69,7 @@ public class XqAIPlayer : MonoBehaviour
     
     private void OnTurnChanged(XqPieceColor newTurn)
     {
-        // Each turn change to the AI color starts a new Think coroutine; nothing stops one already
-        // running.
+        // Each turn change to the AI color starts a new Think coroutine; only the latest one acts.
         if (isEnabled && newTurn == aiColor && gameManager.CurrentState == XqGameManager.GameState.Playing)
         {
             StartCoroutine(Think());
@@ -149,8 +149,15 @@ public class XqAIPlayer : MonoBehaviour
     
     private IEnumerator Think()
     {
+        int request = ++thinkRequest;
         // 模拟思考时间
         yield return new WaitForSeconds(thinkingTime);
+        
+        if (request != thinkRequest || !isEnabled || gameManager == null ||
+            gameManager.CurrentState != XqGameManager.GameState.Playing || gameManager.CurrentTurn != aiColor)
+        {
+            yield break;
+        }
         
         // 执行AI移动
         MakeMove();
