@@ -49,8 +49,8 @@ public class XqInputManager : MonoBehaviour
             cameraTransform = mainCamera.transform;
         }
 
-        // 强制禁用Unity的鼠标事件转触摸功能
-        Input.simulateMouseWithTouches = false;
+        // 启用Unity的触摸模拟鼠标事件功能，点击统一由鼠标事件处理
+        Input.simulateMouseWithTouches = true;
         
         // 标记组件已初始化，防止在未初始化状态下访问组件
         componentsInitialized = true;
