@@ -37,6 +37,9 @@ public class XyLetterController : MonoBehaviour, IPointerDownHandler, IPointerUp
     private Color originalButtonColor;
     private bool isTouching = false;
     private Coroutine touchFeedbackCoroutine;
+    private Coroutine wrongFeedbackCoroutine;
+    private Vector3 wrongFeedbackPos;
+    private Color wrongFeedbackColor;
     
     void Awake()
     {
@@ -126,9 +129,10 @@ public class XyLetterController : MonoBehaviour, IPointerDownHandler, IPointerUp
                 // 使用精灵时隐藏文字
                 if (letterText != null)
                 {
-                    // Only the live colour is cleared; originalTextColor is untouched, so
-                    // ResetState or SetInteractable(true) shows the text again over the sprite.
+                    // The saved colour is cleared too, so ResetState and SetInteractable(true)
+                    // keep the text hidden behind the sprite.
                     letterText.color = Color.clear;
+                    originalTextColor = Color.clear;
                 }
             }
         }
@@ -340,7 +344,16 @@ public class XyLetterController : MonoBehaviour, IPointerDownHandler, IPointerUp
     // 显示错误反馈
     public void ShowWrongFeedback()
     {
-        StartCoroutine(WrongFeedbackAnimation());
+        if (wrongFeedbackCoroutine != null)
+        {
+            StopCoroutine(wrongFeedbackCoroutine);
+            transform.localPosition = wrongFeedbackPos;
+            if (letterText != null)
+            {
+                letterText.color = wrongFeedbackColor;
+            }
+        }
+        wrongFeedbackCoroutine = StartCoroutine(WrongFeedbackAnimation());
     }
     
     // 错误反馈动画
@@ -349,6 +362,8 @@ public class XyLetterController : MonoBehaviour, IPointerDownHandler, IPointerUp
         Color wrongColor = Color.red;
         Color originalColor = letterText != null ? letterText.color : Color.white;
         Vector3 originalPos = transform.localPosition;
+        wrongFeedbackPos = originalPos;
+        wrongFeedbackColor = originalColor;
         
         // 摇晃效果
         float shakeAmount = 5f;
@@ -368,6 +383,7 @@ public class XyLetterController : MonoBehaviour, IPointerDownHandler, IPointerUp
         
         // 恢复位置
         transform.localPosition = originalPos;
+        wrongFeedbackCoroutine = null;
         
         // 恢复颜色
         if (letterText != null)
