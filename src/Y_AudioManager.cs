@@ -152,6 +152,11 @@ public class Y_AudioManager : MonoBehaviour
     // 播放音效
     private void PlaySound(AudioClip clip)
     {
+        if (!isSfxEnabled)
+        {
+            return;
+        }
+        
         if (sfxSource != null && clip != null)
         {
             // The volume is passed per shot, so SetSfxVolume affects the next effect without
@@ -201,8 +206,8 @@ public class Y_AudioManager : MonoBehaviour
     // 启用/禁用音效
     public void SetSfxEnabled(bool enabled)
     {
-        // This flag is read only when focus returns; PlaySound does not check it, so effects still
-        // play while disabled.
+        // This flag is read when focus returns and by PlaySound, so effects are skipped while
+        // disabled.
         isSfxEnabled = enabled;
     }
     
