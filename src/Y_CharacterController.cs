@@ -42,6 +42,7 @@ public class Y_CharacterController : MonoBehaviour
     /// </summary>
     private float currentMoveDuration = 2f; // 当前移动持续时间
     private List<GameObject> characterPool = new List<GameObject>();  // 对象池
+    private Dictionary<GameObject, int> poolVersions = new Dictionary<GameObject, int>();
 
     private void Start()
     {
@@ -84,6 +85,7 @@ public class Y_CharacterController : MonoBehaviour
 
         // 如果池中没有可用对象，创建新对象
         GameObject newCharacter = CreateCharacterObject();
+        newCharacter.SetActive(true);
         // The pool only grows; objects are never destroyed before OnDestroy.
         characterPool.Add(newCharacter);
         return newCharacter;
@@ -102,6 +104,7 @@ public class Y_CharacterController : MonoBehaviour
     {
         if (obj != null)
         {
+            poolVersions[obj] = PoolVersion(obj) + 1;
             obj.SetActive(false);
             // The reset position is overwritten by every caller that takes an object from the
             // pool.
@@ -114,6 +117,12 @@ public class Y_CharacterController : MonoBehaviour
                 characterPool.Add(obj);
             }
         }
+    }
+
+    private int PoolVersion(GameObject obj)
+    {
+        int version;
+        return poolVersions.TryGetValue(obj, out version) ? version : 0;
     }
 
     // 创建房子
@@ -318,12 +327,13 @@ public class Y_CharacterController : MonoBehaviour
     private IEnumerator MoveCharacterTo(GameObject character, Vector3 targetPosition, float duration)
     {
         Vector3 startPosition = character.transform.position;
+        int version = PoolVersion(character);
         float startTime = Time.time;
         float endTime = startTime + duration;
 
         // The loop ends early if the figure was pooled or destroyed elsewhere, as
         // ClearAllCharacters does.
-        while (Time.time < endTime && character != null && character.activeInHierarchy)
+        while (Time.time < endTime && character != null && character.activeInHierarchy && PoolVersion(character) == version)
         {
             // A duration of zero would divide by zero, but then endTime equals startTime and the
             // loop body never runs.
@@ -333,7 +343,7 @@ public class Y_CharacterController : MonoBehaviour
         }
 
         // 确保角色到达目标位置
-        if (character != null && character.activeInHierarchy)
+        if (character != null && character.activeInHierarchy && PoolVersion(character) == version)
         {
             character.transform.position = targetPosition;
             movingCharacters.Remove(character);

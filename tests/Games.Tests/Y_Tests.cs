@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class Y_Tests
@@ -16,5 +17,15 @@ public class Y_Tests
         Assert.Contains("Canvas/gameOverPanel/resultText: 正确人数: 2", screens[4]);
         Assert.Contains("levelText: 第1关", screens[5]);
         Assert.Contains("== scene MainScene", output);
+    }
+
+    [Fact]
+    public void StartingAgainWhilePeopleWalkInShowsEveryoneOfTheNewRound()
+    {
+        // back to the start page while people walk in, then a new round: its row must stay shown
+        HostRun.Run("Y_", 8, "0.5 click startButton", "6 key Escape", "6.2 click startButton");
+        int shown = 0;
+        foreach (Transform figure in GameObject.Find("Characters").transform) if (figure.gameObject.activeSelf) shown++;
+        Assert.Equal(Object.FindObjectOfType<Y_CharacterController>().GetPeopleCount(), shown);
     }
 }
