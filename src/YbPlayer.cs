@@ -43,6 +43,7 @@ public class YbPlayer : MonoBehaviour
 
     // Active score effects
     private Dictionary<GameObject, ScoreEffectData> activeEffects = new Dictionary<GameObject, ScoreEffectData>();
+    private GameObject scoreEffectTemplate;
     
     private float performanceTimer = 0f;
     private const float PERFORMANCE_UPDATE_INTERVAL = 0.1f;
@@ -72,6 +73,10 @@ public class YbPlayer : MonoBehaviour
     {
         StopAllCoroutines();
         ClearAllActiveEffects();
+        if (scoreEffectTemplate != null)
+        {
+            Destroy(scoreEffectTemplate);
+        }
         
         jumpSound = null;
         coinSound = null;
@@ -444,9 +449,12 @@ public class YbPlayer : MonoBehaviour
             
             if (YbObjectPool.Instance != null)
             {
-                // Without a prefab a new GameObject is used as the pool key on every call, so each
-                // call also leaves that object in the scene.
-                effect = YbObjectPool.Instance.GetObject(new GameObject("ScoreEffect"), effectPosition, Quaternion.identity);
+                // Without a prefab one shared GameObject is created once and used as the pool key.
+                if (scoreEffectTemplate == null)
+                {
+                    scoreEffectTemplate = new GameObject("ScoreEffect");
+                }
+                effect = YbObjectPool.Instance.GetObject(scoreEffectTemplate, effectPosition, Quaternion.identity);
             }
             
             if (effect == null)
