@@ -361,12 +361,11 @@ public class YzAudioManager : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        // Saving here stores settings even when the app closes without a setter call.
-        SaveAudioSettings();
-        
+        // Saving here stores the active instance's settings even when the app closes without a setter call.
         // 设置Instance为null
         if (Instance == this)
         {
+            SaveAudioSettings();
             Instance = null;
         }
     }
