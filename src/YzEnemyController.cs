@@ -101,10 +101,10 @@ public class YzEnemyController : MonoBehaviour
         CheckBounds();
         
         // 射击逻辑
-        if (canShoot)
+        if (canShoot && shootingCoroutine == null)
         {
-            // Shooting enemies fire from both TryShoot here and ShootingCoroutine, so each on its
-            // own cadence.
+            // Shooting enemies fire from ShootingCoroutine while it runs, and from TryShoot here
+            // once it has ended.
             TryShoot();
         }
     }
@@ -204,6 +204,7 @@ public class YzEnemyController : MonoBehaviour
     private IEnumerator ShootingCoroutine()
     {
         // The loop ends once the game stops running and does not restart if it runs again.
+        yield return null;
         while (currentHealth > 0 && YzGameManager.Instance != null && YzGameManager.Instance.IsGameRunning)
         {
             yield return new WaitForSeconds(fireRate);
@@ -213,6 +214,8 @@ public class YzEnemyController : MonoBehaviour
                 Shoot();
             }
         }
+        
+        shootingCoroutine = null;
     }
     
     /// <summary>
