@@ -65,9 +65,8 @@ public class ZhBallMovement : MonoBehaviour
         // 优化更新逻辑：限制更新频率以减少CPU消耗
         if (isMoving && Time.time - lastUpdateTime >= UPDATE_FREQUENCY)
         {
-            // Movement advances by a fixed step of 0.02 s rather than the real elapsed time. At
-            // frame rates below 50 fps the ball therefore moves slower in real time, for example
-            // at 30 fps it reaches 30 × 0.04 = 1.2 units/s instead of 2.
+            // Movement advances by the real time elapsed since the last step, so the ball keeps
+            // moveSpeed at any frame rate.
             UpdateMovement();
             lastUpdateTime = Time.time;
         }
@@ -114,7 +113,7 @@ public class ZhBallMovement : MonoBehaviour
         if (!isMoving) return;
         
         // 计算移动距离
-        float moveDistance = moveSpeed * UPDATE_FREQUENCY;
+        float moveDistance = moveSpeed * (Time.time - lastUpdateTime);
         
         // 更新移动进度
         moveProgress += moveDistance / cachedDistance;
@@ -243,9 +242,10 @@ public class ZhBallMovement : MonoBehaviour
     /// </summary>
     public void ResumeMovement()
     {
-        // Unlike StartMovement, this does not refresh the cache or the timer, so the ball carries
-        // on along the leg it was on.
+        // Unlike StartMovement, this does not refresh the cache, so the ball carries
+        // on along the leg it was on. Only the timer restarts.
         isMoving = true;
+        lastUpdateTime = Time.time;
     }
     
     /// <summary>

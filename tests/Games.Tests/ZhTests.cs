@@ -17,4 +17,12 @@ public class ZhTests
         Assert.Equal(ZhGameManager.GameState.Playing, ZhGameManager.Instance.currentState);
         Assert.NotEqual(new Vector3(-2.8f, 0f, 0f), Object.FindObjectOfType<ZhBallMovement>().transform.position);
     }
+
+    [Fact]
+    public void TheBallCrossesFromLeftToRightAtItsSpeed()
+    {
+        // 5.6 units at 2 units a second take 2.8 s, so 3.2 s after the start the ball heads for the bottom point
+        HostRun.Run("Zh", 4.2f, "1 click StartButton");
+        Assert.Equal(2, Object.FindObjectOfType<ZhBallMovement>().GetCurrentTargetIndex());
+    }
 }
