@@ -18,8 +18,8 @@ public class ZhTimerSystem : MonoBehaviour
     // 性能优化参数
     private const float UPDATE_INTERVAL = 0.2f;        // UI更新频率（每0.2秒更新一次显示）
     /// <summary>
-    /// Each loop step subtracts this fixed amount rather than the real time elapsed, so the
-    /// countdown follows how many waits have passed, e.g. 60 seconds takes 600 steps.
+    /// Each loop step subtracts the real time elapsed since the previous step, so the
+    /// countdown follows real time and this value only sets how often the loop runs.
     /// </summary>
     private const float TIMER_PRECISION = 0.1f;        // 计时精度（每0.1秒循环一次）
     
@@ -31,8 +31,7 @@ public class ZhTimerSystem : MonoBehaviour
     // 内部状态管理
     private Coroutine timerCoroutine;                    // 当前运行的计时协程
     /// <summary>
-    /// Compared with Time.time, so UI refreshes follow real time while the countdown follows fixed
-    /// steps.
+    /// Compared with Time.time, so UI refreshes and the countdown both follow real time.
     /// </summary>
     private float lastUpdateTime = 0f;                   // 上次更新显示的时间
     private bool isGameTimer = true;                     // 是否为游戏计时器（true=游戏，false=休息）
@@ -177,19 +176,21 @@ public class ZhTimerSystem : MonoBehaviour
     private IEnumerator TimerCoroutine()
     {
         // 优化：减少空检查，因为在StartTimer时已确保waitForTimerPrecision不为空
+        float lastStepTime = Time.time;
         while (currentTime > 0f && isTimerRunning)
         {
+            float now = Time.time;
             // 如果没有暂停，执行计时逻辑
             if (!isPaused)
             {
                 // 减少剩余时间
-                currentTime -= TIMER_PRECISION;
+                currentTime -= now - lastStepTime;
                 
                 // 确保时间不会变成负数
                 if (currentTime < 0f)
                 {
                     // Clamped so the last step shows 0 rather than a small negative value left by
-                    // float rounding.
+                    // the final step.
                     currentTime = 0f;
                 }
 
@@ -201,6 +202,7 @@ public class ZhTimerSystem : MonoBehaviour
                 }
             }
 
+            lastStepTime = now;
             // 优化：使用缓存的WaitForSeconds对象，避免在循环中重复创建
             yield return waitForTimerPrecision;
         }
