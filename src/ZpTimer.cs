@@ -269,6 +269,7 @@ public class ZpTimer : MonoBehaviour
             // A penalty reaching zero ends the game at once rather than waiting for the next tick.
             if (remainingTime <= 0f)
             {
+                StopTimer();
                 OnTimeUp();
             }
 
