@@ -67,7 +67,7 @@ public class dspSingleton<T> : MonoBehaviour where T : dspSingleton<T>
     protected virtual void Awake()
     {
         // 首次初始化：设置为单例实例
-        if (_instance == null)
+        if (_instance == null || _instance == this)
         {
             _instance = (T)this;
             
