@@ -145,7 +145,8 @@ public class dyPlayerFish : MonoBehaviour
         {
             // While the button is held, the target tracks the cursor every frame. After release,
             // the last target is kept and the fish finishes its move.
-            bool mousePressed = Input.GetMouseButton(0);
+            bool joystickActive = virtualJoystick != null && virtualJoystick.InputDirection.sqrMagnitude > 0f;
+            bool mousePressed = Input.GetMouseButton(0) && !joystickActive;
             bool mouseUp = Input.GetMouseButtonUp(0);
             
             // 当鼠标按下时进行处理
@@ -163,7 +164,7 @@ public class dyPlayerFish : MonoBehaviour
                 targetPosition = new Vector3(limitedX, limitedY, 0);
             }
             // 当鼠标松开时重置状态
-            else if (mouseUp)
+            else if (mouseUp || joystickActive)
             {
                 isMousePressed = false;
             }
@@ -192,6 +193,12 @@ public class dyPlayerFish : MonoBehaviour
             
             // 设置移动方向（2D平面上的方向）
             moveDirection.Set(normalizedDirection.x, normalizedDirection.y, 0f);
+            
+            // 根据摇杆方向翻转鱼
+            if (normalizedDirection.x != 0f)
+            {
+                transform.localScale = new Vector3(normalizedDirection.x > 0 ? 1 : -1, 1, 1);
+            }
             
             // 基于虚拟摇杆方向计算目标位置
             Vector3 targetPos = transform.position + moveDirection * moveSpeed * Time.deltaTime;

@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class DyTests
@@ -20,5 +21,17 @@ public class DyTests
         Assert.Contains("scoreText: 分数: 0", screens[4]);
         Assert.Contains("levelText: 等级: 1", screens[4]);
         Assert.Contains("== scene MainScene", screens[4]);
+    }
+
+    [Fact]
+    public void TheHeldJoystickSwimsTheFishItsWayAndTurnsItThatWay()
+    {
+        // the stick's centre is at the screen point (200, 200): held right of it, then left of it
+        HostRun.Run("dy", 1.6f, "0.5 click startButton", "0.6 mouse 290 200 0.5");
+        var fish = Object.FindObjectOfType<dyPlayerFish>().transform;
+        Assert.True(fish.position.x > 1f && Mathf.Abs(fish.position.y) < 0.01f, $"fish at {fish.position}");
+        HostRun.Run("dy", 1.6f, "0.5 click startButton", "0.6 mouse 110 200 0.5");
+        fish = Object.FindObjectOfType<dyPlayerFish>().transform;
+        Assert.True(fish.position.x < -1f && fish.localScale.x < 0f, $"fish at {fish.position}, scale {fish.localScale}");
     }
 }
