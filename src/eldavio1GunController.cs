@@ -66,7 +66,8 @@ public class eldavio1GunController : MonoBehaviour
         if (eldavioIsEnabled && Input.GetMouseButtonDown(0))
         {
             // 检查是否点击在UI上
-            if (!EventSystem.current.IsPointerOverGameObject())
+            if (!EventSystem.current.IsPointerOverGameObject() &&
+                !(Input.touchCount > 0 && EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId)))
             {
                 // Clicks over UI are skipped, so a press on the fire button does not fire twice,
                 // once here and once through its onClick.
