@@ -44,7 +44,7 @@ public class eldavio1Target : MonoBehaviour
         if (eldavioTurntableTransform != null && !eldavioIsDestroyed)
         {
             // 计算当前位置（基于转盘旋转角度）
-            var currentAngle = eldavioInitialAngle + eldavioTurntableTransform.eulerAngles.z;
+            var currentAngle = eldavioInitialAngle;
             var angleRad = currentAngle * Mathf.Deg2Rad;
             var offset = new Vector3(Mathf.Cos(angleRad) * eldavioRadius, Mathf.Sin(angleRad) * eldavioRadius, 0);
             transform.position = eldavioTurntableTransform.TransformPoint(offset);
