@@ -127,19 +127,20 @@ public class phGameManager : MonoBehaviour
 
         // Only the live instance clears the static reference. A duplicate being destroyed leaves
         // it alone.
-        if (instance == this)
+        bool isLiveInstance = instance == this;
+        if (isLiveInstance)
         {
             instance = null;
         }
 
         // Other managers' singletons are dropped on unload so nothing keeps pointing at destroyed
         // objects from the old scene.
-        if (phUIManager.instance != null)
+        if (isLiveInstance && phUIManager.instance != null)
         {
             phUIManager.instance = null;
         }
         
-        if (phScoreTracker.instance != null)
+        if (isLiveInstance && phScoreTracker.instance != null)
         {
             phScoreTracker.instance = null;
         }
@@ -357,6 +358,18 @@ public class phGameManager : MonoBehaviour
         SafeSetActive(startPanel, false);
         SafeSetActive(gameplayPanel, true);
         SafeSetActive(gameOverPanel, false);
+        
+        if (bikeObject != null)
+        {
+            phBikeDriver startDriver = bikeObject.GetComponent<phBikeDriver>();
+            if (startDriver != null)
+            {
+                startDriver.ResetState();
+            }
+            bikeObject.transform.position = bikeInitialPosition;
+            bikeObject.transform.rotation = bikeInitialRotation;
+            ResetBikePhysics(bikeObject);
+        }
         
         PauseBike(false);
         PlayBikeSound();
@@ -670,7 +683,10 @@ public class phGameManager : MonoBehaviour
         Behaviour[] behaviours = bike.GetComponentsInChildren<Behaviour>(true);
         foreach (Behaviour behaviour in behaviours)
         {
-            behaviour.enabled = false;
+            if (!(behaviour is Camera))
+            {
+                behaviour.enabled = false;
+            }
         }
         
         Collider2D[] colliders = bike.GetComponentsInChildren<Collider2D>(true);

@@ -29,4 +29,16 @@ public class PhTests
         output = HostRun.Run("ph", 3, "0.5 click StartButton", "1 click TrReturnButton", "1.5 click confirmButton");
         Assert.Contains("== scene MainScene", output);
     }
+
+    [Fact]
+    public void BackFromTheGameOverPanelThenStartPutsTheBikeAtTheStartAgain()
+    {
+        // the crash of the first test; Back shows the start panel, and its start button begins a run from the start
+        var output = HostRun.Run("ph", 9.6f, "1.5 click StartButton", "2 down ForwardButton", "3.5 key DownArrow 0.5", "7 screen",
+            "7.5 key Escape", "8.5 click StartButton", "9.5 screen");
+        var screens = Regex.Split(output, "== screen").Skip(1).ToArray();
+        Assert.Contains("FinalScoreText: 最终距离: 75", screens[0]);
+        Assert.Contains("DistanceText: 距离: 17", screens[1]);
+        Assert.InRange(GameObject.FindWithTag("Player").transform.position.x, 5f, 25f);
+    }
 }
