@@ -24,7 +24,7 @@ public class pxelPlayerController : MonoBehaviour
         _pxelRigidbody2D.constraints = RigidbodyConstraints2D.FreezeRotation;
     }
 
-    private void Update()
+    private void FixedUpdate()
     {
         if (!_pxelInputEnabled)
         {
