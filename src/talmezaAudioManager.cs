@@ -33,6 +33,7 @@ public class talmezaAudioManager : MonoBehaviour
     /// </summary>
     private int maxTempSources = 3;
     private GameObject poolHolder;
+    private float masterVolume = 1f;
     
     void Start()
     {
@@ -59,6 +60,7 @@ public class talmezaAudioManager : MonoBehaviour
         // Shared source is 2D so effects sound the same wherever the listener is.
         audioSource.spatialBlend = 0f; // 2D音效
         audioSource.rolloffMode = AudioRolloffMode.Linear;
+        audioSource.volume = masterVolume;
     }
     
     /// <summary>
@@ -151,7 +153,7 @@ public class talmezaAudioManager : MonoBehaviour
         {
             tempSource.transform.position = position;
             tempSource.clip = coinSound;
-            tempSource.volume = coinVolume;
+            tempSource.volume = coinVolume * masterVolume;
             tempSource.Play();
             
             // 播放完毕后返回池中
@@ -226,18 +228,13 @@ public class talmezaAudioManager : MonoBehaviour
     
     public void SetMasterVolume(float volume)
     {
-        // Multiplies the stored volumes in place, so calls compound: 0.5 twice turns a coin volume
-        // of 0.6 into 0.15.
+        // Stores the master volume; it scales the effect volumes at play time without changing them.
         volume = Mathf.Clamp01(volume);
+        masterVolume = volume;
         
         if (audioSource != null)
         {
             audioSource.volume = volume;
         }
-        
-        jumpVolume *= volume;
-        gameOverVolume *= volume;
-        scoreVolume *= volume;
-        coinVolume *= volume;
     }
 }
