@@ -38,11 +38,19 @@ public class talmezaObstacleSpawner : MonoBehaviour
     private bool lastSpawnedFromLeft = false;
     private float currentObstacleSpeed;
     private float gameStartTime;
+    private float initialMinSpawnInterval;
+    private float initialMaxSpawnInterval;
     
     // 缓存常用值
     private WaitForSeconds difficultyWait;
     private WaitForSeconds[] spawnWaits; // 预计算常用等待时间
     private const int maxActiveObstacles = 8; // 限制最大活动障碍物数量
+    
+    private void Awake()
+    {
+        initialMinSpawnInterval = minSpawnInterval;
+        initialMaxSpawnInterval = maxSpawnInterval;
+    }
     
     private void Start()
     {
@@ -72,6 +80,8 @@ public class talmezaObstacleSpawner : MonoBehaviour
         
         // 初始化难度参数
         currentObstacleSpeed = initialSpeed;
+        minSpawnInterval = initialMinSpawnInterval;
+        maxSpawnInterval = initialMaxSpawnInterval;
         gameStartTime = Time.time;
         
         spawnCoroutine = StartCoroutine(SpawnObstacles());
