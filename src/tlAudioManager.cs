@@ -119,8 +119,8 @@ public class tlAudioManager : MonoBehaviour
             return;
         
         // One-shot volume is a scale on top of the source volume, which already holds master times
-        // sfx, so both are applied twice, e.g. 1 x 0.8 x 1 = 0.8 on a 0.8 source.
-        float finalVolume = masterVolume * sfxVolume * volumeScale;
+        // sfx, so only the per-call scale is passed here.
+        float finalVolume = volumeScale;
         sfxAudioSource.PlayOneShot(clip, finalVolume);
     }
     
