@@ -56,6 +56,7 @@ public class tlBasketball : MonoBehaviour
         {
             // Runs every frame once lifeTime passes until Destroy takes effect at the end of the
             // frame, so DestroyBasketball may fire more than once in that frame.
+            OnBasketballMissed();
             DestroyBasketball();
         }
         
@@ -160,7 +161,7 @@ public class tlBasketball : MonoBehaviour
     void OnTriggerEnter2D(Collider2D other)
     {
         // 检查是否进入得分区域
-        if (other.CompareTag("jinbi") && !hasScored)
+        if (other.CompareTag("jinbi") && !hasScored && !hasMissed)
         {
             OnBasketballScored();
         }
