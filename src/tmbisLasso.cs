@@ -133,7 +133,7 @@ public class tmbisLasso : MonoBehaviour
             yield return new WaitForSeconds(0.2f);
         }
 
-        yield return StartCoroutine(ReturnCoroutine());
+        yield return ReturnCoroutine();
     }
 
     // 套马杆返回
@@ -198,7 +198,7 @@ public class tmbisLasso : MonoBehaviour
         float angle = Mathf.Atan2(end.y - start.y, end.x - start.x) * Mathf.Rad2Deg;
 
         ropeRectTransform.sizeDelta = new Vector2(ropeRectTransform.sizeDelta.x, distance);
-        ropeRectTransform.rotation = Quaternion.Euler(0f, 0f, angle);
+        ropeRectTransform.rotation = Quaternion.Euler(0f, 0f, angle - 90f);
     }
 
     private Vector2 GetSpawnPosition()
