@@ -56,6 +56,10 @@ public class velvavexTrainingLevel : MonoBehaviour
     /// </summary>
     public void GenerateNewQuestion()
     {
+        // A question made at once (new-question button, new training) drops the one still pending,
+        // so the click guard in OnPairSelected does not hold back answers to it.
+        CancelInvoke(nameof(GenerateNewQuestion));
+
         // 重置所有Gabor对的高亮
         foreach (var pair in gaborPairs)
         {
@@ -193,8 +197,10 @@ public class velvavexTrainingLevel : MonoBehaviour
     /// </summary>
     public void OnPairSelected(int selectedIndex)
     {
-        // Nothing blocks clicks during the 1 s delay, so extra clicks on the same question are
-        // each counted and each schedule another new question.
+        // Clicks during the 1 s delay are ignored, so each question is counted once and
+        // schedules only one new question.
+        if (IsInvoking(nameof(GenerateNewQuestion)))
+            return;
         totalQuestions++;
         
         // selectedIndex must be 0 to 2 and SetGaborPairs must have run, or the list lookups in
