@@ -92,11 +92,12 @@ public class velvavexVisionTest : MonoBehaviour
     }
     
     /// <summary>
-    /// directionIndex must use the same 0..3 order as EDirection. There is no guard against answers
-    /// arriving while the next question's Invoke is still pending.
+    /// directionIndex must use the same 0..3 order as EDirection. Answers arriving while the next
+    /// question's Invoke is still pending are ignored.
     /// </summary>
     public void AnswerDirection(int directionIndex)
     {
+        if (IsInvoking("ShowNextQuestion")) return;
         bool isCorrect = (directionIndex == (int)currentEDirection);
         if (isCorrect)
         {

@@ -2,6 +2,17 @@ using Xunit;
 
 public class VelvavexTests
 {
+    [Fact]
+    public void AnAnswerBeforeTheNextEShowsIsNoAnswer()
+    {
+        // 0.1 shows up, up, right; the tap at 2.2 comes before the second E is shown
+        var output = HostRun.Run("velvavex", 5.5f, "1 click startTestButton", "2 click upButton", "2.2 click downButton",
+            "3 click upButton", "4 click rightButton", "5.2 screen");
+        var end = output.Substring(output.LastIndexOf("== screen"));
+        Assert.Contains("visionLevelText: 当前测试视力: 0.2", end);
+        Assert.Contains("questionCountText: 题目: 1/3", end);
+    }
+
     // the E directions and the most misaligned pairs come in this order from the run's random numbers
     [Fact]
     public void TwoOfThreePassALevelOneOfThreeEndsTheTestAndTrainingShowsTheAccuracy()
