@@ -161,8 +161,10 @@ public class xxsjStar : MonoBehaviour
             yield return null;
         }
 
-        // Ending with a reset restores alpha 1 even if the final frame left it dimmed.
-        ResetVisualState();
+        // Ending by restoring alpha 1 undoes a final frame that left it dimmed.
+        SetImageAlpha(redStarImage, 1f);
+        SetImageAlpha(blueStarImage, 1f);
+        _flashRoutine = null;
     }
 
     private static void SetImageAlpha(Graphic graphic, float alpha)
