@@ -66,7 +66,6 @@ public class FrAudioManager : MonoBehaviour
         if (audioSource != null)
         {
             // Applied in Start so that an Inspector value set on the component takes effect.
-            // PlayOneShot also passes soundVolume as its own scale.
             audioSource.volume = soundVolume;
         }
     }
@@ -134,7 +133,7 @@ public class FrAudioManager : MonoBehaviour
         }
         
         // 播放音效
-        audioSource.PlayOneShot(clip, soundVolume);
+        audioSource.PlayOneShot(clip);
         currentPlayingSounds++;
         
         // 在音效播放完成后减少计数

@@ -180,8 +180,6 @@ public class GlGameManager : MonoBehaviour
         
         // 设置音效源属性
         audioSource.playOnAwake = false;
-        // PlayOneShot also scales by soundVolume, so the clip is heard at soundVolume squared;
-        // e.g. 0.7 gives 0.49.
         audioSource.volume = soundVolume;
     }
     
@@ -413,7 +411,7 @@ public class GlGameManager : MonoBehaviour
     {
         if (audioSource != null && clip != null)
         {
-            audioSource.PlayOneShot(clip, soundVolume);
+            audioSource.PlayOneShot(clip);
         }
         else if (clip == null)
         {

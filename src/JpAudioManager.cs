@@ -93,8 +93,6 @@ public class JpAudioManager : MonoBehaviour
         if (effectAudioSource != null)
         {
             effectAudioSource.loop = false;             // 音效不循环
-            // PlayOneShot's volume scale multiplies the source volume, so catch sounds play at
-            // effectVolume squared: 0.8 × 0.8 = 0.64.
             effectAudioSource.volume = effectVolume;
             effectAudioSource.playOnAwake = false;
         }
@@ -169,7 +167,7 @@ public class JpAudioManager : MonoBehaviour
     {
         if (effectAudioSource != null && catchAppleSound != null)
         {
-            effectAudioSource.PlayOneShot(catchAppleSound, effectVolume);
+            effectAudioSource.PlayOneShot(catchAppleSound);
         }
     }
     
@@ -180,9 +178,9 @@ public class JpAudioManager : MonoBehaviour
     {
         if (effectAudioSource != null && soundClip != null)
         {
-            // Any negative volume means use effectVolume; an explicit value is still multiplied by
-            // the source volume.
-            float playVolume = volume >= 0 ? volume : effectVolume;
+            // Any negative volume means the source's own volume (effectVolume); an explicit value is
+            // multiplied by the source volume.
+            float playVolume = volume >= 0 ? volume : 1f;
             effectAudioSource.PlayOneShot(soundClip, playVolume);
         }
     }

@@ -232,9 +232,7 @@ public class JsAudioManager : MonoBehaviour
         if (Time.time - lastSfxPlayTime < sfxPlayInterval)
             return;
         
-        // The volume argument scales relative to the source volume, which already includes master,
-        // so master is applied twice.
-        sfxSource.PlayOneShot(ballCollisionClip, sfxVolume * masterVolume);
+        sfxSource.PlayOneShot(ballCollisionClip);
         lastSfxPlayTime = Time.time;
     }
     
@@ -248,7 +246,7 @@ public class JsAudioManager : MonoBehaviour
         if (Time.time - lastSfxPlayTime < sfxPlayInterval)
             return;
         
-        sfxSource.PlayOneShot(platformCollisionClip, sfxVolume * masterVolume);
+        sfxSource.PlayOneShot(platformCollisionClip);
         lastSfxPlayTime = Time.time;
     }
     
@@ -259,7 +257,7 @@ public class JsAudioManager : MonoBehaviour
             return;
         
         // The game-over sound bypasses the rate limit so it always plays when audio is enabled.
-        sfxSource.PlayOneShot(gameOverClip, sfxVolume * masterVolume);
+        sfxSource.PlayOneShot(gameOverClip);
     }
     
     // 播放背景音乐

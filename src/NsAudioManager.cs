@@ -227,7 +227,7 @@ public class NsAudioManager : MonoBehaviour
         var clip = GetSoundClip(type);
         if (clip != null)
         {
-            sfxSource.PlayOneShot(clip, sfxVolume);
+            sfxSource.PlayOneShot(clip);
             lastSfxPlayTime = Time.time;
             StartCoroutine(TrackSfxPlayback(clip.length));
         }

@@ -304,9 +304,7 @@ public class XqAudioManager : MonoBehaviour
         AudioSource availableSource = GetAvailableAudioSource();
         if (availableSource != null)
         {
-            // Volume is applied both to the source and as the PlayOneShot scale, so the effective
-            // level is roughly soundVolume squared, e.g. 0.5 gives about 0.25.
-            availableSource.PlayOneShot(clip, soundVolume);
+            availableSource.PlayOneShot(clip);
             lastPlayTime = Time.time;
         }
     }

@@ -243,9 +243,7 @@ public class YzAudioManager : MonoBehaviour
     {
         if (sfxSource != null && clip != null && !isSfxMuted)
         {
-            // PlayOneShot scales by sfxVolume on top of the source volume, so the effective level
-            // is roughly sfxVolume squared.
-            sfxSource.PlayOneShot(clip, sfxVolume);
+            sfxSource.PlayOneShot(clip);
         }
     }
     
