@@ -243,9 +243,7 @@ public class YzAudioManager : MonoBehaviour
     {
         if (sfxSource != null && clip != null && !isSfxMuted)
         {
-            // PlayOneShot scales by sfxVolume on top of the source volume, so the effective level
-            // is roughly sfxVolume squared.
-            sfxSource.PlayOneShot(clip, sfxVolume);
+            sfxSource.PlayOneShot(clip);
         }
     }
     
@@ -361,12 +359,11 @@ public class YzAudioManager : MonoBehaviour
     /// </summary>
     private void OnDestroy()
     {
-        // Saving here stores settings even when the app closes without a setter call.
-        SaveAudioSettings();
-        
+        // Saving here stores the active instance's settings even when the app closes without a setter call.
         // 设置Instance为null
         if (Instance == this)
         {
+            SaveAudioSettings();
             Instance = null;
         }
     }
