@@ -120,8 +120,7 @@ public class tlAudioManager : MonoBehaviour
         
         // One-shot volume is a scale on top of the source volume, which already holds master times
         // sfx, so only the per-call scale is passed here.
-        float finalVolume = volumeScale;
-        sfxAudioSource.PlayOneShot(clip, finalVolume);
+        sfxAudioSource.PlayOneShot(clip, volumeScale);
     }
     
     public void PlayBGM(AudioClip clip, bool loop = true)
