@@ -49,7 +49,7 @@ public class DxGameManager : MonoBehaviour
     private GameState currentState = GameState.Menu;
 
     // 预分配列表容量，避免频繁的内存分配
-    private readonly List<DxAnimal> currentAnimals = new List<DxAnimal>(36);
+    private readonly List<DxAnimal> currentAnimals = new List<DxAnimal>(TOTAL_ANIMALS);
 
     private DxAnimal selectedAnimal = null;
 

@@ -821,7 +821,7 @@ public class TrGrowthManager : MonoBehaviour
         int currentLevel = CalculateLevel(currentTotalExp);
 
         // 如果已经是满级，返回0
-        if (currentLevel >= 10)
+        if (currentLevel >= MAX_LEVEL)
         {
             return 0;
         }
@@ -1479,7 +1479,7 @@ public class TrGrowthManager : MonoBehaviour
     private float CalculateExpProgress(int totalExp, int level)
     {
         int calculatedLevel = CalculateLevel(totalExp);
-        if (calculatedLevel >= 10) return 1f;
+        if (calculatedLevel >= MAX_LEVEL) return 1f;
 
         int lowerIdx = calculatedLevel - 1;
         int upperIdx = calculatedLevel;
