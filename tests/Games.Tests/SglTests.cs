@@ -20,18 +20,19 @@ public class SglTests
         Assert.Contains("== scene MainScene", screens[4]);
     }
 
+    static void Small(Scene s, LoadSceneMode m)
+    {
+        var gm = Object.FindObjectOfType<SglGameManager>();
+        if (gm == null) return;
+        gm.gridWidth = gm.gridHeight = 3;
+        gm.fruitTypes = 1;
+        Object.FindObjectOfType<SglGridManager>().refillFruitCount = 0;
+    }
+
     [Fact]
     public void FewerThanThreeFruitsLeftEndTheGameWithTheFinalScoreAndRestartDealsANewBoard()
     {
         // a 3x3 board of one kind and no refills: each bottom row cleared, the rows above fall; 0 left ends it
-        void Small(Scene s, LoadSceneMode m)
-        {
-            var gm = Object.FindObjectOfType<SglGameManager>();
-            if (gm == null) return;
-            gm.gridWidth = gm.gridHeight = 3;
-            gm.fruitTypes = 1;
-            Object.FindObjectOfType<SglGridManager>().refillFruitCount = 0;
-        }
         var output = HostRun.RunIn(HostRun.NewDataDir(), () => SceneManager.sceneLoaded += Small, "Sgl", 7, "0.5 click startGameButton",
             "1.5 drag Fruit_0_0 1090 410", "3 drag Fruit_0_0 1090 410", "4.2 screen", "4.5 drag Fruit_0_0 1090 410", "5.5 screen",
             "6 click restartButton");
@@ -48,14 +49,6 @@ public class SglTests
     public void ARestartWhileTheLastScorePopupShowsStartsAt0()
     {
         // the last match's "+100" popup is still up when the restart comes
-        void Small(Scene s, LoadSceneMode m)
-        {
-            var gm = Object.FindObjectOfType<SglGameManager>();
-            if (gm == null) return;
-            gm.gridWidth = gm.gridHeight = 3;
-            gm.fruitTypes = 1;
-            Object.FindObjectOfType<SglGridManager>().refillFruitCount = 0;
-        }
         var output = HostRun.RunIn(HostRun.NewDataDir(), () => SceneManager.sceneLoaded += Small, "Sgl", 6, "0.5 click startGameButton",
             "1.5 drag Fruit_0_0 1090 410", "3 drag Fruit_0_0 1090 410", "4.5 drag Fruit_0_0 1090 410", "5.25 click restartButton", "5.9 screen");
         Assert.Contains("scoreText: 0", output.Split("== screen")[1]);
