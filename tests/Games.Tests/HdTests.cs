@@ -24,24 +24,34 @@ public class HdTests
         Assert.Contains("== scene MainScene", s[5]);
     }
 
-    /// <summary>Drops two half watermelons into the box, one above the other, at 1.5 s.</summary>
-    class Hand : MonoBehaviour
+    /// <summary>At 1.5 s puts two fruits of one kind into the box at x 0, at heights lower and upper.</summary>
+    class TwoFruits : MonoBehaviour
     {
+        public HdFruit.FruitType type;
+        public float lower, upper;
         bool done;
         void Update()
         {
             if (done || Time.time < 1.5f) return;
             done = true;
-            var half = FindObjectOfType<HdGameManager>().fruitPrefabs[(int)HdFruit.FruitType.HalfWatermelon];
-            Instantiate(half, new Vector3(0, -2.6f), Quaternion.identity);
-            Instantiate(half, new Vector3(0, 3f), Quaternion.identity);
+            var fruit = FindObjectOfType<HdGameManager>().fruitPrefabs[(int)type];
+            Instantiate(fruit, new Vector3(0, lower), Quaternion.identity);
+            Instantiate(fruit, new Vector3(0, upper), Quaternion.identity);
         }
+    }
+
+    static void Place(HdFruit.FruitType type, float lower, float upper)
+    {
+        var two = new GameObject("TwoFruits", typeof(TwoFruits)).GetComponent<TwoFruits>();
+        (two.type, two.lower, two.upper) = (type, lower, upper);
+        Object.DontDestroyOnLoad(two.gameObject);
     }
 
     [Fact]
     public void TwoHalfWatermelonsMakeAWatermelonThatWinsAndPlayAgainStartsOver()
     {
-        var s = HostRun.RunIn(HostRun.NewDataDir(), () => Object.DontDestroyOnLoad(new GameObject("Hand", typeof(Hand))), "Hd", 4,
+        // two half watermelons, one above the other
+        var s = HostRun.RunIn(HostRun.NewDataDir(), () => Place(HdFruit.FruitType.HalfWatermelon, -2.6f, 3f), "Hd", 4,
             "0.5 click startButton", "3 screen", "3.5 click playAgainButton").Split("== screen");
         Assert.Contains("Canvas/winPanel\n", s[1]);
         Assert.Contains("scoreText: 分数: 80", s[1]);
@@ -49,24 +59,11 @@ public class HdTests
         Assert.Contains("scoreText: 分数: 0", s[2]);
     }
 
-    /// <summary>Puts two grapes (radius 0.3) on the floor, one resting on the other, at 1.5 s: they touch from birth.</summary>
-    class Pair : MonoBehaviour
-    {
-        bool done;
-        void Update()
-        {
-            if (done || Time.time < 1.5f) return;
-            done = true;
-            var grape = FindObjectOfType<HdGameManager>().fruitPrefabs[(int)HdFruit.FruitType.Grape];
-            Instantiate(grape, new Vector3(0, -3.7f), Quaternion.identity);
-            Instantiate(grape, new Vector3(0, -3.1f), Quaternion.identity);
-        }
-    }
-
     [Fact]
     public void TwoGrapesThatTouchWithinTheCooldownStillMergeOnceItEnds()
     {
-        var s = HostRun.RunIn(HostRun.NewDataDir(), () => Object.DontDestroyOnLoad(new GameObject("Pair", typeof(Pair))), "Hd", 3,
+        // two grapes (radius 0.3) on the floor, one resting on the other: they touch from birth
+        var s = HostRun.RunIn(HostRun.NewDataDir(), () => Place(HdFruit.FruitType.Grape, -3.7f, -3.1f), "Hd", 3,
             "0.5 click startButton", "2.8 screen").Split("== screen");
         Assert.Contains("scoreText: 分数: 1\n", s[1]);
     }
