@@ -152,13 +152,8 @@ public class YzAudioManager : MonoBehaviour
             return;
         }
         
-        // While music is muted this returns without setting a clip or playing, so unmuting later
-        // starts no music by itself.
-        if (isMusicMuted)
-        {
-            return;
-        }
-        
+        // While music is muted the source plays at volume zero (ApplyVolumeSettings), so unmuting
+        // brings the music back.
         musicSource.clip = backgroundMusic;
         musicSource.Play();
     }

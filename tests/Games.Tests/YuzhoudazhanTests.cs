@@ -15,4 +15,13 @@ public class YuzhoudazhanTests
         Assert.Equal(score, PlayerPrefs.GetInt("YZ_HighScore"));
         Assert.DoesNotContain("ScoreText: 本次分数", output.Substring(output.LastIndexOf("== screen")));   // the next game shows none of the last one's
     }
+
+    [Fact]
+    public void MusicMutedAtTheStartPlaysOnceUnmuted()
+    {
+        HostRun.RunIn(HostRun.NewDataDir(), () => PlayerPrefs.SetInt("YZ_MusicMuted", 1), "yuzhoudazhan", 1.5f, "0.5 click leftEyeButton", "1 click startGameButton");
+        var music = (AudioSource)Host.Kit.Get(YzAudioManager.Instance, "musicSource");
+        YzAudioManager.Instance.SetMusicMute(false);
+        Assert.True(music.isPlaying);
+    }
 }
