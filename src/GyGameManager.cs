@@ -132,7 +132,12 @@ public class GyGameManager : MonoBehaviour
 
     private void OnDestroy()
     {
-        CleanupGame();
+        // A duplicate that destroyed itself in Awake never loaded data, so only the live instance
+        // cleans up and saves.
+        if (Instance == this)
+        {
+            CleanupGame();
+        }
     }
 
     private void InitializeGame()
@@ -406,7 +411,8 @@ public class GyGameManager : MonoBehaviour
             SaveGameData();
         }
 
-        // The next level starts by itself after the victory panel has been shown for a while.
+        // The next level starts by itself after the victory panel has been shown for a while,
+        // unless the player has left the victory panel by then.
         StartCoroutine(AutoStartNextLevelAfterVictory());
     }
 
@@ -427,6 +433,11 @@ public class GyGameManager : MonoBehaviour
     {
         // Scaled time is used, so this wait stalls while timeScale is 0.
         yield return new WaitForSeconds(1.5f);
+
+        if (currentState != GameState.Victory)
+        {
+            yield break;
+        }
 
         if (!isEndlessMode && levelManager != null)
         {
@@ -479,6 +490,9 @@ public class GyGameManager : MonoBehaviour
 
     public void ReturnToMainMenu()
     {
+        // A running level's waves, enemies and skills end here, so nothing keeps attacking on the
+        // menu.
+        CleanupGameForNewLevel();
         ResumeGame();
         SetGameState(GameState.MainMenu);
     }
