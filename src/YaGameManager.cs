@@ -57,6 +57,7 @@ public class YaGameManager : MonoBehaviour
         if (restPanel != null) restPanel.SetActive(false);
         
         if (dotMovement != null) dotMovement.ResetPosition();
+        if (dotMovement != null) dotMovement.ToggleMovement(true);
         
         isResting = false;
         isPaused = false;
@@ -167,7 +168,7 @@ public class YaGameManager : MonoBehaviour
         currentGameTime = gameSessionTime;
         
         // 恢复小点移动
-        if (dotMovement != null) dotMovement.ToggleMovement(true);
+        if (dotMovement != null) dotMovement.ToggleMovement(!isPaused);
         
         // 切换回游戏面板
         if (panelTransition != null)

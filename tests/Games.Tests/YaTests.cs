@@ -21,4 +21,15 @@ public class YaTests
         Assert.Equal(330f, dot.anchoredPosition.y, 2);
         Assert.InRange(dot.anchoredPosition.x, 0f, 330f);
     }
+
+    [Fact]
+    public void TheDotMovesAgainAfterAReturnWhilePausedAndStaysStillWhenTheRestEndsDuringAPause()
+    {
+        HostRun.Run("Ya", 80, "1 click StartButton", "5 click PauseButton", "6 click ReturnButton", "7 click StartButton", "67.2 click PauseButton");
+        var dot = (RectTransform)Object.FindObjectOfType<YaDotMovement>().transform;
+        var at = dot.anchoredPosition;
+        Assert.NotEqual(new Vector2(-330f, 330f), at);
+        for (int i = 0; i < 60; i++) Runtime.Frame(1 / 60f);
+        Assert.Equal(at, dot.anchoredPosition);
+    }
 }
