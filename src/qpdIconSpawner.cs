@@ -268,6 +268,8 @@ public class qpdIconSpawner : MonoBehaviour
                 if (iconParent != null)
                 {
                     RectTransform rt = iconParent.GetComponent<RectTransform>();
+                    // A move still running is finished first, so the rise starts from where it would end.
+                    DOTween.Kill(rt, true);
                     float newY = rt.anchoredPosition.y + rowSpacing;
                     rt.DOAnchorPosY(newY, moveDuration).SetEase(moveEase);
                 }
@@ -284,6 +286,8 @@ public class qpdIconSpawner : MonoBehaviour
                 if (iconParent != null)
                 {
                     RectTransform rt = iconParent.GetComponent<RectTransform>();
+                    // A rise still running is finished first, so the row's place and its drop count from where it would end.
+                    DOTween.Kill(rt, true);
                     
                     // Only icons above the cleared row drop one rowSpacing; rows below it keep
                     // their place.
@@ -385,7 +389,9 @@ public class qpdIconSpawner : MonoBehaviour
             
             if (parentRow != null && parentRow.Count > 0 && parentRow[0] != null)
             {
-                // All icons in a row share one Y, so the first parent stands for the whole row.
+                // All icons in a row share one Y, so the first parent stands for the whole row; its
+                // move still running is finished first, so the Y is the one the row settles at.
+                DOTween.Kill(parentRow[0].GetComponent<RectTransform>(), true);
                 clearedRowY = parentRow[0].GetComponent<RectTransform>().anchoredPosition.y;
             }
         }

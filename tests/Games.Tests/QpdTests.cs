@@ -22,4 +22,13 @@ public class QpdTests
         Assert.Equal(new[] { (-200f, 10), (-50f, 10), (100f, 10) }, Object.FindObjectsOfType<RectTransform>().Where(r => r.name == "IconParent(Clone)")
             .GroupBy(r => Mathf.Round(r.anchoredPosition.y)).Select(g => (g.Key, g.Count())).OrderBy(g => g.Key));
     }
+
+    [Fact]
+    public void ARowClearedWhileTheRowsRiseLetsTheRowsAboveItDropFromWhereTheRiseEndsOneRowSpacingApart()
+    {
+        // the bottom row's odd icon (the row of 11 s) is lined up at 15.8 s; its row clears at 16.1 s, inside the 0.3 s rise that began at 16.05 s
+        HostRun.Run("qpd", 17, "0.5 click StartGameButton", "1 click Level1Button", "2 mouse 465 340", "3.5 mouse 685 340", "15.8 mouse 905 340");
+        Assert.Equal(new[] { (-200f, 10), (-50f, 10), (100f, 10) }, Object.FindObjectsOfType<RectTransform>().Where(r => r.name == "IconParent(Clone)")
+            .GroupBy(r => Mathf.Round(r.anchoredPosition.y)).Select(g => (g.Key, g.Count())).OrderBy(g => g.Key));
+    }
 }
