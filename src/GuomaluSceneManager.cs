@@ -7,6 +7,8 @@ using UnityEngine;
 public class GuomaluSceneManager : MonoBehaviour
 {
     private static GuomaluSceneManager instance;
+    private bool wasCycling;  // 暂停前交通灯是否在循环
+    private bool wasGameStarted;  // 失去焦点前游戏是否已开始
     public static GuomaluSceneManager Instance
     {
         get
@@ -132,17 +134,30 @@ public class GuomaluSceneManager : MonoBehaviour
     /// </summary>
     void OnApplicationPause(bool pauseStatus)
     {
-        // Resuming calls InitializeScene, which does not restart the traffic light cycle or
-        // countdowns stopped on pause.
+        // Resuming restarts the traffic light cycle and its countdown when the pause stopped a
+        // running cycle; the light keeps its colour and the phase starts over.
         if (pauseStatus)
         {
-            // 应用暂停时清理场景
+            // 应用暂停时记下交通灯是否在循环，再清理场景
+            GuomaluTrafficLight trafficLight = FindObjectOfType<GuomaluTrafficLight>();
+            wasCycling = trafficLight != null && trafficLight.IsCycling;
             CleanupScene();
         }
         else
         {
             // 应用恢复时重新初始化
             InitializeScene();
+            
+            // 重新启动暂停时停止的交通灯循环和倒计时
+            if (wasCycling)
+            {
+                GuomaluUIManager uiManager = FindObjectOfType<GuomaluUIManager>();
+                if (uiManager != null)
+                {
+                    uiManager.ShowCountdown();
+                }
+                FindObjectOfType<GuomaluTrafficLight>().StartTrafficLightCycle();
+            }
         }
     }
     
@@ -156,9 +171,15 @@ public class GuomaluSceneManager : MonoBehaviour
             // 失去焦点时暂停游戏
             if (GuomaluGameManager.Instance != null)
             {
-                // Only the start flag is cleared; regaining focus does not set it back here.
+                // Only the start flag is cleared; regaining focus sets it back when it was set.
+                wasGameStarted = GuomaluGameManager.Instance.isGameStarted;
                 GuomaluGameManager.Instance.isGameStarted = false;
             }
+        }
+        else if (wasGameStarted && GuomaluGameManager.Instance != null)
+        {
+            // 恢复焦点时继续游戏
+            GuomaluGameManager.Instance.isGameStarted = true;
         }
     }
 }

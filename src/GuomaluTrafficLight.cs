@@ -21,6 +21,7 @@ public class GuomaluTrafficLight : MonoBehaviour
     /// </summary>
     private bool isRedLight = true;  // 当前是否为红灯状态
     private Coroutine trafficLightCoroutine;  // 交通灯协程
+    public bool IsCycling => trafficLightCoroutine != null;  // 交通灯是否在循环
     
     
     /// <summary>

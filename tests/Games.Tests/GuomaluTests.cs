@@ -28,4 +28,19 @@ public class GuomaluTests
         var gm = Object.FindObjectOfType<GuomaluGameManager>();
         Assert.Equal(new Vector3(-2f, -2f), gm.playerController.transform.position);
     }
+
+    [Fact]
+    public void AfterThePauseTheLightGoesOnSwitchingAndTheRoundGoesOn()
+    {
+        // the light is blue from 4 s; the pause stops its cycle, the resume starts a new 3 s phase
+        HostRun.Run("Guomalu", 5, "0.5 click startGameButton");
+        var gm = Object.FindObjectOfType<GuomaluGameManager>();
+        Runtime.ApplicationFocus(false);
+        for (int i = 0; i < 60; i++) Runtime.Frame(1 / 60f);
+        Runtime.ApplicationFocus(true);
+        Assert.True(gm.isGameStarted);
+        Assert.True(gm.canPlayerMove);
+        for (int i = 0; i < 200; i++) Runtime.Frame(1 / 60f);
+        Assert.False(gm.canPlayerMove);
+    }
 }
