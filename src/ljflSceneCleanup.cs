@@ -31,5 +31,10 @@ public class ljflSceneCleanup : MonoBehaviour
         {
             CleanupResources();
         }
+        else if (ljflGameManager.instance != null && ljflGameManager.instance.isGameActive)
+        {
+            // 恢复时重新开始被暂停清空的一局
+            ljflGameManager.instance.StartNewGame();
+        }
     }
 }

@@ -22,4 +22,16 @@ public class LjflTests
         Assert.DoesNotContain("SuccessImage", s[3]);
         Assert.True(ljflGameManager.instance.isGameActive);
     }
+
+    [Fact]
+    public void GoingToTheBackgroundMidRoundLeavesItemsToSortWhenTheAppComesBack()
+    {
+        HostRun.Run("ljfl", 1, "0.3 click StartGameButton");
+        Runtime.ApplicationFocus(false);
+        Runtime.Frame(1 / 60f);
+        Runtime.ApplicationFocus(true);
+        Runtime.Frame(1 / 60f);
+        Assert.True(ljflGameManager.instance.isGameActive);
+        Assert.True(Object.FindObjectsOfType<ljflTrashItem>().Length >= 5);
+    }
 }
